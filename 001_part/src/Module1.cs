@@ -4,6 +4,9 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using static Module1;
+
+namespace Part001;
 
 internal partial class Module1
 {
@@ -312,13 +315,13 @@ internal partial class Module1
         // CoordLoad reloads every axis from the engine, so any axis left unselected is refreshed
         // as well.
         CoordLoad();
-        // The gx guard keeps the ETH calls from running again if they come back into this code; it
+        // The gy guard keeps the ETH calls from running again if they come back into this code; it
         // is set only around the call.
-        if (!gx)
+        if (!gy)
         {
-            gx = true;
+            gy = true;
             ETHSzLimitLoad();
-            gx = false;
+            gy = false;
         }
         ReleaseMutex(write_mutex);
     }
@@ -384,11 +387,11 @@ internal partial class Module1
         {
             // Speed is a percentage of the axis value: a value of 1000 at 50% gives 500.
             HomeSpeed = *(int*)(planner + 801584 + axis * 4) * *(double*)(planner + 586952 + axis * 8) / 100d;
-            if (!gx)
+            if (!gy)
             {
-                gx = true;
+                gy = true;
                 ETHHomeOn();
-                gx = false;
+                gy = false;
             }
             planner[2384336] = 0;
             engine[166784] = 1;
@@ -450,7 +453,7 @@ internal partial class Module1
                 length++;
             }
         }
-        kp((ATL.az*)errorText, msg, length);
+        kq((ATL.az*)errorText, msg, length);
     }
 
     internal static unsafe void CoordLoad()
@@ -485,11 +488,11 @@ internal partial class Module1
         Ap16 = a;
         Bp16 = b;
         Cp16 = c;
-        if (!gx)
+        if (!gy)
         {
-            gx = true;
+            gy = true;
             ETHCoord();
-            gx = false;
+            gy = false;
         }
     }
 

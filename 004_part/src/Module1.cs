@@ -959,7 +959,7 @@ internal partial class Module1
         }
     }
     /// <summary>
-    /// Passes the message to kc with its length in bytes, counted up to the terminating zero. A
+    /// Passes the message to kq with its length in bytes, counted up to the terminating zero. A
     /// null message gives length 0, and so does a message whose first byte is zero, because the
     /// scan loop is skipped. Example: for the bytes "ABC\0", ptr2 stops on the zero and the length
     /// is 3.
@@ -991,7 +991,7 @@ internal partial class Module1
                 }
                 num = (int)(ptr2 - msg);
             }
-            kc((ATL.bb*)ptr, msg, num);
+            kq((ATL.az*)ptr, msg, num);
         }
     }
     /// <summary>
@@ -2021,7 +2021,7 @@ internal partial class Module1
                 11 => 28,
                 12 => 4,
                 13 => 15,
-                14 => 1,
+                15 => 1,
                 _ => 0,
             },
             4 => Pin switch

@@ -1,0 +1,233 @@
+// Stand-in for the C++ compiler's module start-up runtime and ATL's string code that the plug-in's
+// Module1 calls: plain bodies that do what each name stands for, in managed code.
+using System;
+using System.Runtime.InteropServices;
+
+#pragma warning disable CS8981
+internal enum __enative_startup_state
+{
+	__uninitialized,
+	__initializing,
+	__initialized
+}
+
+internal struct c
+{
+	internal int handle;
+}
+
+namespace b
+{
+	internal static class Progress
+	{
+		internal enum State
+		{
+			NotStarted,
+			Started,
+			Finished
+		}
+	}
+
+	internal struct LanguageSupport
+	{
+		internal int handle;
+	}
+
+	internal class ThisModule
+	{
+	}
+}
+
+namespace std
+{
+	internal struct q
+	{
+	}
+
+	internal struct ah
+	{
+	}
+}
+
+namespace ATL
+{
+	/// <summary>A CString: its one 32-bit field points at the characters, just past the header.</summary>
+	internal struct az
+	{
+		internal int pszData;
+	}
+
+	/// <summary>The 16-byte header before the characters: manager, length, allocated size, references.</summary>
+	internal struct CStringData
+	{
+		internal int pStringMgr;
+		internal int nDataLength;
+		internal int nAllocLength;
+		internal int nRefs;
+	}
+}
+
+internal partial class Module1
+{
+	internal static uint __native_dllmain_reason = uint.MaxValue;
+
+	internal static uint __native_vcclrit_reason = uint.MaxValue;
+
+	internal static __enative_startup_state __native_startup_state;
+
+	internal static bool cu;
+
+	internal static bool cw;
+
+	internal static bool da;
+
+	internal static int cx;
+
+	internal unsafe static delegate*<void>* di;
+
+	internal unsafe static delegate*<void>* dj;
+
+	internal static uint dh;
+
+	/// <summary>Whether the module runs in the default application domain.</summary>
+	internal static bool io()
+	{
+		return AppDomain.CurrentDomain.IsDefaultAppDomain();
+	}
+
+	/// <summary>Whether the module runs in another application domain.</summary>
+	internal static bool ip()
+	{
+		return !AppDomain.CurrentDomain.IsDefaultAppDomain();
+	}
+
+	/// <summary>Initialises the default domain.</summary>
+	internal unsafe static void ir()
+	{
+		DefaultDomainCallback(null);
+	}
+
+	/// <summary>The language support's initialisation: default domain, then the unload handler.</summary>
+	internal unsafe static void jg(b.LanguageSupport* _this)
+	{
+		InitializeDefaultDomain(_this);
+		InitializeUninitializer(_this);
+		cu = true;
+		cw = true;
+	}
+
+	/// <summary>The last user's teardown: the lock reference taken at start-up is dropped.</summary>
+	internal static void jj()
+	{
+		RemoveLockReference();
+	}
+
+	internal unsafe static object jv()
+	{
+		return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target;
+	}
+
+	internal unsafe static void ju(object lockObject)
+	{
+		lockHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(lockObject));
+	}
+
+	internal unsafe static void jw()
+	{
+		GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
+		lockHandle = null;
+	}
+
+	/// <summary>The exit handler: runs the process exit list.</summary>
+	internal static void kl()
+	{
+		_exit_callback();
+	}
+
+	internal unsafe static int _atexit_m(delegate*<void> func)
+	{
+		if (di == null || dj - di >= dh)
+		{
+			return -1;
+		}
+		*dj = func;
+		dj++;
+		return 0;
+	}
+
+	internal unsafe static void _exit_callback()
+	{
+		RunExitList(di, dj);
+		dj = di;
+	}
+
+	internal unsafe static void _app_exit_callback()
+	{
+		RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
+		__onexitend_app_domain = __onexitbegin_app_domain;
+	}
+
+	private unsafe static void RunExitList(delegate*<void>* begin, delegate*<void>* end)
+	{
+		while (begin != null && end > begin)
+		{
+			end--;
+			(*end)();
+		}
+	}
+
+	/// <summary>AtlThrow: raises the exception for an HRESULT.</summary>
+	internal static void ki(int hr)
+	{
+		Marshal.ThrowExceptionForHR(hr);
+	}
+
+	/// <summary>CString Fork: a private copy of a shared buffer, the old one losing a reference.</summary>
+	internal unsafe static void kv(ATL.az* str, int nLength)
+	{
+		ATL.CStringData* old = (ATL.CStringData*)(str->pszData - 16);
+		CopyStringData(str, nLength);
+		old->nRefs--;
+	}
+
+	/// <summary>CString Reallocate: the buffer grows to hold nLength characters.</summary>
+	internal unsafe static void kw(ATL.az* str, int nLength)
+	{
+		CopyStringData(str, nLength);
+	}
+
+	/// <summary>CString SetString: the first nLength characters of pszSrc become the text.</summary>
+	internal unsafe static void kq(ATL.az* str, sbyte* pszSrc, int nLength)
+	{
+		EnsureWritable(str, nLength);
+		sbyte* chars = (sbyte*)str->pszData;
+		for (int i = 0; i < nLength; i++)
+		{
+			chars[i] = pszSrc[i];
+		}
+		chars[nLength] = 0;
+		((ATL.CStringData*)(str->pszData - 16))->nDataLength = nLength;
+	}
+
+	private unsafe static void CopyStringData(ATL.az* str, int nLength)
+	{
+		ATL.CStringData* old = (ATL.CStringData*)(str->pszData - 16);
+		// The string is read through 32-bit pointers, so its new buffer is mapped below 2 GiB.
+		ATL.CStringData* data = (ATL.CStringData*)mmap((IntPtr)0x30000000, (UIntPtr)(uint)(nLength + 17), 3, 0x62, -1, IntPtr.Zero);
+		if ((long)data <= 0 || (long)data + nLength + 17 > int.MaxValue)
+		{
+			ThrowOutOfMemory();
+		}
+		int length = Math.Min(old->nDataLength, nLength);
+		Buffer.MemoryCopy((byte*)old + 16, (byte*)data + 16, nLength + 1, length);
+		*((byte*)data + 16 + length) = 0;
+		data->pStringMgr = old->pStringMgr;
+		data->nDataLength = length;
+		data->nAllocLength = nLength;
+		data->nRefs = 1;
+		str->pszData = (int)data + 16;
+	}
+
+	[DllImport("libc", SetLastError = true)]
+	private static extern IntPtr mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
+}
