@@ -296,13 +296,10 @@ internal partial class Module1
 		SPon = (flags & 4) != 0;
 		SpindleDir = ((flags & 8) != 0) ? 1 : 0;
 		USBconnect = (flags & 32) != 0;
-		if (SetDro != null)
-		{
-			SetDro((short)UserDROAnIn1, AnalKonv(Reply[60], Reply[61]));
-			SetDro((short)UserDROAnIn2, AnalKonv(Reply[62], Reply[63]));
-			SetDro((short)UserDROAnIn3, AnalKonv(Reply[64], Reply[65]));
-			SetDro((short)UserDROAnIn4, AnalKonv(Reply[66], Reply[67]));
-		}
+		AnalogToDro(UserDROAnIn1, Reply[60], Reply[61]);
+		AnalogToDro(UserDROAnIn2, Reply[62], Reply[63]);
+		AnalogToDro(UserDROAnIn3, Reply[64], Reply[65]);
+		AnalogToDro(UserDROAnIn4, Reply[66], Reply[67]);
 		// A homing run the board reports done: the axis is homed and its homing flags drop. Axes
 		// A, B and C slaved to it, whose homed flags piHome cleared, are homed with it.
 		if (HomeRun && (flags & 16) != 0)
@@ -318,6 +315,17 @@ internal partial class Module1
 				}
 			}
 			HomeRun = false;
+		}
+	}
+
+	/// <summary>
+	/// An analog input into its DRO. A DRO number of 0 is one OemDroChange refused, so it gets none.
+	/// </summary>
+	private static void AnalogToDro(int Dro, int Hi, int Lo)
+	{
+		if (SetDro != null && Dro != 0)
+		{
+			SetDro((short)Dro, AnalKonv(Hi, Lo));
 		}
 	}
 
