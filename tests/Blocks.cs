@@ -6,11 +6,12 @@ using Xunit;
 
 namespace TELVATIX.Tests
 {
-    /// <summary>The host's blocks, mapped once and cleared before each test that uses them.</summary>
+    /// <summary>The host's blocks, as the host stand-in maps them.</summary>
     internal static unsafe class Blocks
     {
         private static bool mapped;
 
+        /// <summary>Maps the blocks on first use, hands them to the plug-in and clears them.</summary>
         internal static void Reset()
         {
             if (!mapped)
@@ -18,6 +19,8 @@ namespace TELVATIX.Tests
                 HostMemory.MapBlocks();
                 mapped = true;
             }
+            Module1.Engine = HostMemory.Engine;
+            Module1.MainPlanner = HostMemory.Planner;
             Clear(Engine, HostMemory.EngineSize);
             Clear(Planner, HostMemory.PlannerSize);
         }

@@ -1,7 +1,4 @@
 // Stand-in for the CNC host program: the memory blocks it hands the plug-in.
-using System;
-using System.Runtime.InteropServices;
-
 namespace TELVATIX.Host
 {
     /// <summary>
@@ -13,25 +10,31 @@ namespace TELVATIX.Host
         internal const int EngineSize = 512 * 1024;
         internal const int PlannerSize = 3 * 1024 * 1024;
 
-        internal static void* MapLow(int size, long hint)
-        {
-            // PROT_READ | PROT_WRITE; MAP_PRIVATE | MAP_ANONYMOUS | MAP_32BIT.
-            IntPtr block = mmap(new IntPtr(hint), (UIntPtr)(uint)size, 3, 0x62, -1, IntPtr.Zero);
-            if ((long)block <= 0 || (long)block + size > int.MaxValue)
-            {
-                throw new OutOfMemoryException("no block of " + size + " bytes below 2 GiB");
-            }
-            return (void*)block;
-        }
+        internal static byte* Engine;
+        internal static byte* Planner;
 
-        /// <summary>Maps both blocks and hands them to the plug-in.</summary>
         internal static void MapBlocks()
         {
-            Module1.Engine = MapLow(EngineSize, 0x10000000);
-            Module1.MainPlanner = MapLow(PlannerSize, 0x20000000);
+            Engine = (byte*)LowMemory.Map(EngineSize, 0x10000000);
+            Planner = (byte*)LowMemory.Map(PlannerSize, 0x20000000);
         }
 
-        [DllImport("libc", SetLastError = true)]
-        private static extern IntPtr mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
+        /// <summary>
+        /// The host's error text at MainPlanner + 1161996: a 32-bit pointer to the characters, after
+        /// a 16-byte header of string manager, length, allocated length and reference count.
+        /// </summary>
+        internal static void SetUpErrorString()
+        {
+            int* header = (int*)LowMemory.Map(16 + 33, 0x28000000);
+            header[2] = 32;
+            header[3] = 1;
+            *(int*)(Planner + 1161996) = (int)header + 16;
+        }
+
+        internal static string ErrorText()
+        {
+            sbyte* chars = (sbyte*)*(int*)(Planner + 1161996);
+            return new string(chars, 0, *(int*)(chars - 12));
+        }
     }
 }

@@ -212,12 +212,8 @@ internal partial class Module1
 	private unsafe static void CopyStringData(ATL.az* str, int nLength)
 	{
 		ATL.CStringData* old = (ATL.CStringData*)(str->pszData - 16);
-		// The string is read through 32-bit pointers, so its new buffer is mapped below 2 GiB.
-		ATL.CStringData* data = (ATL.CStringData*)mmap((IntPtr)0x30000000, (UIntPtr)(uint)(nLength + 17), 3, 0x62, -1, IntPtr.Zero);
-		if ((long)data <= 0 || (long)data + nLength + 17 > int.MaxValue)
-		{
-			ThrowOutOfMemory();
-		}
+		// The string is read through 32-bit pointers, so its new buffer lies below 2 GiB.
+		ATL.CStringData* data = (ATL.CStringData*)LowMemory.Map(nLength + 17, 0x30000000);
 		int length = Math.Min(old->nDataLength, nLength);
 		Buffer.MemoryCopy((byte*)old + 16, (byte*)data + 16, nLength + 1, length);
 		*((byte*)data + 16 + length) = 0;
@@ -227,7 +223,4 @@ internal partial class Module1
 		data->nRefs = 1;
 		str->pszData = (int)data + 16;
 	}
-
-	[DllImport("libc", SetLastError = true)]
-	private static extern IntPtr mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
 }

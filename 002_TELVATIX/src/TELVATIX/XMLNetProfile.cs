@@ -48,6 +48,23 @@ namespace TELVATIX
             return section != null;
         }
 
+        /// <summary>The key's value, or the value given when the key is missing or not a number.</summary>
+        public int ReadInt(string key, int value)
+        {
+            int stored;
+            return int.TryParse(ReadString(key, null), out stored) ? stored : value;
+        }
+
+        public bool ReadBool(string key, bool value)
+        {
+            return ReadInt(key, value ? 1 : 0) != 0;
+        }
+
+        public string ReadString(string key, string value)
+        {
+            return section[key]?.InnerText ?? value;
+        }
+
         public void WriteInt(string key, int value)
         {
             Write(key, value.ToString());
