@@ -68,7 +68,7 @@ namespace TELVATIX.Tests
             {
                 udp.Client.ReceiveTimeout = 1000;
                 udp.Connect(IPAddress.Loopback, board.Port);
-                byte[] packet = PacketTests.Encode(7, 1);
+                byte[] packet = Module1.ETHPacket(7, 1, new byte[0]);
                 udp.Send(packet, packet.Length);
                 IPEndPoint remote = null;
                 byte[] reply = udp.Receive(ref remote);

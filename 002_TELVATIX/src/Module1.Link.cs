@@ -49,23 +49,17 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Sends one command packet and returns the board's reply, or null when no reply came, it
-	/// failed CodeKi, or its answer code (bytes 6-7) is not the one CommCheck gives for the
-	/// command. The packet ID is the key; bytes 4 and 5 go plain.
+	/// A packet as the board reads it: the header, the command, the packet ID big-endian, the
+	/// payload and the 16-bit sum of all before it, big-endian; then encoded with the keystream
+	/// seeded by the ID over bytes 0 to 3 and 6 to the end, in the order CodeKi takes it off.
 	/// </summary>
-	internal unsafe static byte[] ETHSend(int Command, byte[] Payload)
+	internal static byte[] ETHPacket(int Command, ushort id, byte[] Payload)
 	{
-		if (ETHLink == null)
-		{
-			return null;
-		}
 		byte[] packet = new byte[Payload.Length + 8];
 		packet[0] = 35;
 		packet[1] = 45;
 		packet[2] = 62;
 		packet[3] = (byte)Command;
-		PacketID++;
-		ushort id = PacketID;
 		packet[4] = (byte)(id >> 8);
 		packet[5] = (byte)id;
 		Payload.CopyTo(packet, 6);
@@ -76,7 +70,6 @@ internal partial class Module1
 		}
 		packet[packet.Length - 2] = (byte)(sum >> 8);
 		packet[packet.Length - 1] = (byte)sum;
-		// The keystream runs over bytes 0 to 3 and 6 to the end, in the order CodeKi takes it off.
 		SetKey(id);
 		for (int index = 0; index < packet.Length; index++)
 		{
@@ -85,6 +78,22 @@ internal partial class Module1
 				packet[index] += GetCode();
 			}
 		}
+		return packet;
+	}
+
+	/// <summary>
+	/// Sends one command packet and returns the board's reply, or null when no reply came, it
+	/// failed CodeKi, or its answer code (bytes 6-7) is not the one CommCheck gives for the
+	/// command. The packet ID is the key; bytes 4 and 5 go plain.
+	/// </summary>
+	internal unsafe static byte[] ETHSend(int Command, byte[] Payload)
+	{
+		if (ETHLink == null)
+		{
+			return null;
+		}
+		PacketID++;
+		byte[] packet = ETHPacket(Command, PacketID, Payload);
 		try
 		{
 			IPEndPoint remote = null;
