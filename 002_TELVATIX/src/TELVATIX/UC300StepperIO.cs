@@ -1,30 +1,19 @@
 namespace TELVATIX
 {
     using System;
-    using System.Drawing;
     using System.Windows.Forms;
 
     /// <summary>
     /// The stepper board's window: step rate, index prescaler, the four DRO numbers, the four
     /// motors' settings (saved by piStopPlug) and the pin monitor.
     /// </summary>
-    public partial class UC300StepperIO : Form
+    public partial class UC300StepperIO : BoardWindow
     {
-        internal TextBox textBox1, textBox2, textBox3, textBox4, textBox5;
-        internal ComboBox comboBox1, comboBox2, comboBox3, comboBox4, comboBox5, comboBox6, comboBox7, comboBox8, comboBox9, comboBox10, comboBox11, comboBox12, comboBox13, comboBox14, comboBox15, comboBox16, comboBox17, comboBox18, comboBox19, comboBox20, comboBox21;
-        internal DataGridView monitorGrid;
+        internal ComboBox comboBox2, comboBox3, comboBox4, comboBox5, comboBox6, comboBox7, comboBox8, comboBox9, comboBox10, comboBox11, comboBox12, comboBox13, comboBox14, comboBox15, comboBox16, comboBox17, comboBox18, comboBox19, comboBox20, comboBox21;
 
         public UC300StepperIO()
+            : base(180)
         {
-            TextBox[] t = { textBox1 = new TextBox(), textBox2 = new TextBox(), textBox3 = new TextBox(), textBox4 = new TextBox(), textBox5 = new TextBox() };
-            for (int i = 0; i < 5; i++)
-            {
-                t[i].SetBounds(10 + i * 70, 40, 60, 20);
-            }
-            textBox1.Text = "1";
-            comboBox1 = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(10, 10, 90, 21) };
-            comboBox1.Items.AddRange(new object[] { "100 kHz", "50 kHz", "25 kHz" });
-            comboBox1.SelectedIndex = 0;
             // A row a motor: axis, direction, step mode, current, resting current, in the boxes
             // piStopPlug saves as Motor*1 to Motor*4.
             ComboBox[] m = { comboBox2 = new ComboBox(), comboBox21 = new ComboBox(), comboBox3 = new ComboBox(), comboBox4 = new ComboBox(), comboBox5 = new ComboBox(), comboBox9 = new ComboBox(), comboBox20 = new ComboBox(), comboBox8 = new ComboBox(), comboBox7 = new ComboBox(), comboBox6 = new ComboBox(), comboBox13 = new ComboBox(), comboBox19 = new ComboBox(), comboBox12 = new ComboBox(), comboBox11 = new ComboBox(), comboBox10 = new ComboBox(), comboBox17 = new ComboBox(), comboBox18 = new ComboBox(), comboBox16 = new ComboBox(), comboBox15 = new ComboBox(), comboBox14 = new ComboBox() };
@@ -37,23 +26,12 @@ namespace TELVATIX
                 m[i].SelectedIndex = i % 5 == 0 ? i / 5 : 0;
             }
             Controls.AddRange(m);
-            monitorGrid = new DataGridView { Bounds = new Rectangle(10, 180, 340, 290), ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            Controls.AddRange(t);
-            Controls.AddRange(new Control[] { comboBox1, monitorGrid });
-            ClientSize = new Size(360, 480);
             comboBox1.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
             textBox1.TextChanged += textBox1_TextChanged;
             textBox2.TextChanged += textBox2_TextChanged;
             textBox3.TextChanged += textBox3_TextChanged;
             textBox4.TextChanged += textBox4_TextChanged;
             textBox5.TextChanged += textBox5_TextChanged;
-            FormClosing += UC300StepperIO_FormClosing;
-        }
-
-        private void UC300StepperIO_FormClosing(object sender, FormClosingEventArgs e)
-        {
-            e.Cancel = true;
-            Visible = false;
         }
 
         private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
