@@ -25,6 +25,20 @@ namespace TELVATIX.Tests
             Clear(Planner, HostMemory.PlannerSize);
         }
 
+        /// <summary>
+        /// The plug-in's start as the host calls it, with the profile named, its links pointed at
+        /// an address, port and device path where no board answers.
+        /// </summary>
+        internal static void Start(string profile)
+        {
+            Reset();
+            HostMemory.SetUpErrorString();
+            Module1.BoardAddress = "127.0.0.1";
+            Module1.BoardPort = 9;
+            Module1.UsbDevicePath = profile + ".sock";
+            Module1.piInitControl((sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(profile), HostMemory.Engine, HostMemory.Planner, null, null);
+        }
+
         private static void Clear(byte* block, int size)
         {
             for (int i = 0; i < size; i++)

@@ -13,18 +13,11 @@ namespace TELVATIX.Tests
         /// <summary>The start as the host calls it, with the given profile keys (none: no file).</summary>
         private void Start(string keys)
         {
-            Blocks.Reset();
-            HostMemory.SetUpErrorString();
-            // No board answers at this address and port, nor at the device path.
-            Module1.BoardAddress = "127.0.0.1";
-            Module1.BoardPort = 9;
-            Module1.UsbDevicePath = profile + ".sock";
             if (keys != null)
             {
                 File.WriteAllText(profile + ".xml", "<profile><UC300>" + keys + "</UC300></profile>");
             }
-            sbyte* name = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(profile);
-            Module1.piInitControl(name, HostMemory.Engine, HostMemory.Planner, null, null);
+            Blocks.Start(profile);
         }
 
         private string Saved(string key)
