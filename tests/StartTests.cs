@@ -15,7 +15,7 @@ namespace TELVATIX.Tests
         {
             if (keys != null)
             {
-                File.WriteAllText(profile + ".xml", "<profile><UC300>" + keys + "</UC300></profile>");
+                File.WriteAllText(profile + ".xml", "<profile><" + Module1.ProfileSection + ">" + keys + "</" + Module1.ProfileSection + "></profile>");
             }
             Blocks.Start(profile);
         }
@@ -24,7 +24,7 @@ namespace TELVATIX.Tests
         {
             var document = new XmlDocument();
             document.Load(profile + ".xml");
-            return document.DocumentElement["UC300"][key]?.InnerText;
+            return document.DocumentElement[Module1.ProfileSection][key]?.InnerText;
         }
 
         [Fact]

@@ -4,6 +4,11 @@ using TELVATIX;
 internal partial class Module1
 {
 	/// <summary>
+	/// The profile section piStopPlug writes the settings to.
+	/// </summary>
+	internal const string ProfileSection = "UC300";
+
+	/// <summary>
 	/// The plug-in's start, called once by the host with the profile name, its Engine and
 	/// MainPlanner blocks and its DRO callbacks. It restores what piStopPlug saved, creates the
 	/// windows and opens both board links; the first piUpdate then loads the parameters.
@@ -20,7 +25,7 @@ internal partial class Module1
 		MG.UC3005lpt = new UC3005LPT();
 		MG.MK44A = new MK44();
 		MG.UC300stepperio = new UC300StepperIO();
-		XMLNetProfile xMLNetProfile = new XMLNetProfile(new string(ProfileName), "UC300", true);
+		XMLNetProfile xMLNetProfile = new XMLNetProfile(new string(ProfileName), ProfileSection, true);
 		if (xMLNetProfile.Load())
 		{
 			// The profile holds MaxStepRate one higher than the combo index.

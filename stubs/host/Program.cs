@@ -25,7 +25,7 @@ namespace TELVATIX.Host
             {
                 string port = args.Length > 1 ? args[1] : "20010";
                 string device = args.Length > 2 ? args[2] : "/tmp/telvatix-board.sock";
-                File.WriteAllText(profile + ".xml", "<profile><UC300><BoardAddress>127.0.0.1</BoardAddress><BoardPort>" + port + "</BoardPort><UsbDevicePath>" + device + "</UsbDevicePath></UC300></profile>");
+                File.WriteAllText(profile + ".xml", "<profile><" + Module1.ProfileSection + "><BoardAddress>127.0.0.1</BoardAddress><BoardPort>" + port + "</BoardPort><UsbDevicePath>" + device + "</UsbDevicePath></" + Module1.ProfileSection + "></profile>");
             }
             HostMemory.MapBlocks();
             HostMemory.SetUpErrorString();
