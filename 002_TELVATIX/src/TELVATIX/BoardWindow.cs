@@ -6,8 +6,9 @@ namespace TELVATIX
 
     /// <summary>
     /// What the 5-port, MK44 and stepper windows share: the step rate, the index prescaler, the
-    /// four DRO numbers and the pin monitor below the window's own controls. Closing from the
-    /// title bar only hides the window, as the demo dialog does.
+    /// four DRO numbers and the pin monitor below the window's own controls. Each control calls
+    /// the window's own handler: its step rate and prescaler checks, and OemDroChange with the
+    /// window's number. Closing from the title bar only hides the window, as the demo dialog does.
     /// </summary>
     public class BoardWindow : Form
     {
@@ -15,7 +16,7 @@ namespace TELVATIX
         internal ComboBox comboBox1;
         internal DataGridView monitorGrid;
 
-        internal BoardWindow(int monitorTop)
+        internal BoardWindow(int monitorTop, Action stepRateChanged, Action prescalerChanged, int window)
         {
             TextBox[] t = { textBox1 = new TextBox(), textBox2 = new TextBox(), textBox3 = new TextBox(), textBox4 = new TextBox(), textBox5 = new TextBox() };
             for (int i = 0; i < 5; i++)
@@ -30,6 +31,12 @@ namespace TELVATIX
             Controls.AddRange(t);
             Controls.AddRange(new Control[] { comboBox1, monitorGrid });
             ClientSize = new Size(360, 480);
+            comboBox1.SelectedIndexChanged += (sender, e) => stepRateChanged();
+            textBox1.TextChanged += (sender, e) => prescalerChanged();
+            textBox2.TextChanged += (sender, e) => Module1.OemDroChange(0, window);
+            textBox3.TextChanged += (sender, e) => Module1.OemDroChange(1, window);
+            textBox4.TextChanged += (sender, e) => Module1.OemDroChange(4, window);
+            textBox5.TextChanged += (sender, e) => Module1.OemDroChange(5, window);
             FormClosing += BoardWindow_FormClosing;
         }
 

@@ -1,6 +1,5 @@
 namespace TELVATIX
 {
-    using System;
     using System.Windows.Forms;
 
     /// <summary>
@@ -12,7 +11,7 @@ namespace TELVATIX
         internal ComboBox comboBox2, comboBox3, comboBox4, comboBox5, comboBox6, comboBox7, comboBox8, comboBox9, comboBox10, comboBox11, comboBox12, comboBox13, comboBox14, comboBox15, comboBox16, comboBox17, comboBox18, comboBox19, comboBox20, comboBox21;
 
         public UC300StepperIO()
-            : base(180)
+            : base(180, Module1.KlikkStepper, Module1.IndexChange2, 2)
         {
             // A row a motor: axis, direction, step mode, current, resting current, in the boxes
             // piStopPlug saves as Motor*1 to Motor*4.
@@ -26,42 +25,6 @@ namespace TELVATIX
                 m[i].SelectedIndex = i % 5 == 0 ? i / 5 : 0;
             }
             Controls.AddRange(m);
-            comboBox1.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
-            textBox1.TextChanged += textBox1_TextChanged;
-            textBox2.TextChanged += textBox2_TextChanged;
-            textBox3.TextChanged += textBox3_TextChanged;
-            textBox4.TextChanged += textBox4_TextChanged;
-            textBox5.TextChanged += textBox5_TextChanged;
-        }
-
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
-        {
-            Module1.KlikkStepper();
-        }
-
-        private void textBox1_TextChanged(object sender, EventArgs e)
-        {
-            Module1.IndexChange2();
-        }
-
-        private void textBox2_TextChanged(object sender, EventArgs e)
-        {
-            Module1.OemDroChange(0, 2);
-        }
-
-        private void textBox3_TextChanged(object sender, EventArgs e)
-        {
-            Module1.OemDroChange(1, 2);
-        }
-
-        private void textBox4_TextChanged(object sender, EventArgs e)
-        {
-            Module1.OemDroChange(4, 2);
-        }
-
-        private void textBox5_TextChanged(object sender, EventArgs e)
-        {
-            Module1.OemDroChange(5, 2);
         }
     }
 }
