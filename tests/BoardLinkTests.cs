@@ -106,6 +106,15 @@ namespace TELVATIX.Tests
         }
 
         [Fact]
+        public void PiUpdateReadsTheMk44PortFourPinsAboveFifteen()
+        {
+            Start("--type 4 --inputs 4096,0,128,0");
+            Blocks.Input(2, 4, 16);
+            Blocks.Input(3, 4, 25);
+            Assert.True(Until(() => Blocks.Engine[164592 + 2 * 16 + 4] == 1 && Blocks.Engine[164592 + 3 * 16 + 4] == 1));
+        }
+
+        [Fact]
         public void TheParameterLoadSendsTheMappedPinsAndRefusedOnesAsUnmapped()
         {
             Start("--type 10");

@@ -554,9 +554,8 @@ internal partial class Module1
                         continue;
                     }
                     sbyte b4 = *(sbyte*)((int)Engine + 164593 + num3 * 16);
-                    // Pins 16 and up are skipped, so in the port 4 table below only the cases up
-                    // to 15 are ever reached.
-                    if (b4 >= 16 || b4 <= 0)
+                    // Pins 34 and up are skipped; only port 4 has cases above 15, up to 33.
+                    if (b4 >= 34 || b4 <= 0)
                     {
                         continue;
                     }
@@ -1266,10 +1265,10 @@ internal partial class Module1
                     XYZDemoDialog xyzDemoDialog = MG.xyzDemoDialog;
                     if (Sorsz == 0)
                     {
-                        // The regex also matches an empty string, which is why the separate check
-                        // for an empty string is needed before int.Parse. Example: "1500" is
-                        // accepted, while "999", "2256" and "" are all rejected.
-                        if (Regex.IsMatch(xyzDemoDialog.textBox2.Text, "^[0-9]*$") && xyzDemoDialog.textBox2.Text != "" && int.Parse(xyzDemoDialog.textBox2.Text) > 999 && int.Parse(xyzDemoDialog.textBox2.Text) < 2256)
+                        // The regex also matches an empty string, which the separate check refuses,
+                        // and a number too long for an int fails TryParse. Example: "1500" is
+                        // accepted, while "999", "2256", "" and "99999999999" are all rejected.
+                        if (Regex.IsMatch(xyzDemoDialog.textBox2.Text, "^[0-9]*$") && xyzDemoDialog.textBox2.Text != "" && int.TryParse(xyzDemoDialog.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox2.BackColor = SystemColors.Window;
                             UserDROAnIn1 = int.Parse(xyzDemoDialog.textBox2.Text);
@@ -1282,7 +1281,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox3.Text, "^[0-9]*$") && xyzDemoDialog.textBox3.Text != "" && int.Parse(xyzDemoDialog.textBox3.Text) > 999 && int.Parse(xyzDemoDialog.textBox3.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox3.Text, "^[0-9]*$") && xyzDemoDialog.textBox3.Text != "" && int.TryParse(xyzDemoDialog.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox3.BackColor = SystemColors.Window;
                             UserDROAnIn2 = int.Parse(xyzDemoDialog.textBox3.Text);
@@ -1295,7 +1294,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 2)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox4.Text, "^[0-9]*$") && xyzDemoDialog.textBox4.Text != "" && int.Parse(xyzDemoDialog.textBox4.Text) > 999 && int.Parse(xyzDemoDialog.textBox4.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox4.Text, "^[0-9]*$") && xyzDemoDialog.textBox4.Text != "" && int.TryParse(xyzDemoDialog.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox4.BackColor = SystemColors.Window;
                             UserDROAnIn3 = int.Parse(xyzDemoDialog.textBox4.Text);
@@ -1308,7 +1307,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 3)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox5.Text, "^[0-9]*$") && xyzDemoDialog.textBox5.Text != "" && int.Parse(xyzDemoDialog.textBox5.Text) > 999 && int.Parse(xyzDemoDialog.textBox5.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox5.Text, "^[0-9]*$") && xyzDemoDialog.textBox5.Text != "" && int.TryParse(xyzDemoDialog.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox5.BackColor = SystemColors.Window;
                             UserDROAnIn4 = int.Parse(xyzDemoDialog.textBox5.Text);
@@ -1321,7 +1320,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox6.Text, "^[0-9]*$") && xyzDemoDialog.textBox6.Text != "" && int.Parse(xyzDemoDialog.textBox6.Text) > 999 && int.Parse(xyzDemoDialog.textBox6.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox6.Text, "^[0-9]*$") && xyzDemoDialog.textBox6.Text != "" && int.TryParse(xyzDemoDialog.textBox6.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox6.BackColor = SystemColors.Window;
                             UserDROAnOut1 = int.Parse(xyzDemoDialog.textBox6.Text);
@@ -1334,7 +1333,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox7.Text, "^[0-9]*$") && xyzDemoDialog.textBox7.Text != "" && int.Parse(xyzDemoDialog.textBox7.Text) > 999 && int.Parse(xyzDemoDialog.textBox7.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox7.Text, "^[0-9]*$") && xyzDemoDialog.textBox7.Text != "" && int.TryParse(xyzDemoDialog.textBox7.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox7.BackColor = SystemColors.Window;
                             UserDROAnOut2 = int.Parse(xyzDemoDialog.textBox7.Text);
@@ -1347,7 +1346,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 6)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox8.Text, "^[0-9]*$") && xyzDemoDialog.textBox8.Text != "" && int.Parse(xyzDemoDialog.textBox8.Text) > 999 && int.Parse(xyzDemoDialog.textBox8.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox8.Text, "^[0-9]*$") && xyzDemoDialog.textBox8.Text != "" && int.TryParse(xyzDemoDialog.textBox8.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox8.BackColor = SystemColors.Window;
                             UserDROAnOut3 = int.Parse(xyzDemoDialog.textBox8.Text);
@@ -1360,7 +1359,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 7)
                     {
-                        if (Regex.IsMatch(xyzDemoDialog.textBox9.Text, "^[0-9]*$") && xyzDemoDialog.textBox9.Text != "" && int.Parse(xyzDemoDialog.textBox9.Text) > 999 && int.Parse(xyzDemoDialog.textBox9.Text) < 2256)
+                        if (Regex.IsMatch(xyzDemoDialog.textBox9.Text, "^[0-9]*$") && xyzDemoDialog.textBox9.Text != "" && int.TryParse(xyzDemoDialog.textBox9.Text, out int value) && value > 999 && value < 2256)
                         {
                             xyzDemoDialog.textBox9.BackColor = SystemColors.Window;
                             UserDROAnOut4 = int.Parse(xyzDemoDialog.textBox9.Text);
@@ -1379,7 +1378,7 @@ internal partial class Module1
                     UC3005LPT uC3005lpt = MG.UC3005lpt;
                     if (Sorsz == 0)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox2.Text, "^[0-9]*$") && uC3005lpt.textBox2.Text != "" && int.Parse(uC3005lpt.textBox2.Text) > 999 && int.Parse(uC3005lpt.textBox2.Text) < 2256)
+                        if (Regex.IsMatch(uC3005lpt.textBox2.Text, "^[0-9]*$") && uC3005lpt.textBox2.Text != "" && int.TryParse(uC3005lpt.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC3005lpt.textBox2.BackColor = SystemColors.Window;
                             UserDROAnIn1 = int.Parse(uC3005lpt.textBox2.Text);
@@ -1392,7 +1391,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox3.Text, "^[0-9]*$") && uC3005lpt.textBox3.Text != "" && int.Parse(uC3005lpt.textBox3.Text) > 999 && int.Parse(uC3005lpt.textBox3.Text) < 2256)
+                        if (Regex.IsMatch(uC3005lpt.textBox3.Text, "^[0-9]*$") && uC3005lpt.textBox3.Text != "" && int.TryParse(uC3005lpt.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC3005lpt.textBox3.BackColor = SystemColors.Window;
                             UserDROAnIn2 = int.Parse(uC3005lpt.textBox3.Text);
@@ -1405,7 +1404,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox4.Text, "^[0-9]*$") && uC3005lpt.textBox4.Text != "" && int.Parse(uC3005lpt.textBox4.Text) > 999 && int.Parse(uC3005lpt.textBox4.Text) < 2256)
+                        if (Regex.IsMatch(uC3005lpt.textBox4.Text, "^[0-9]*$") && uC3005lpt.textBox4.Text != "" && int.TryParse(uC3005lpt.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC3005lpt.textBox4.BackColor = SystemColors.Window;
                             UserDROAnOut1 = int.Parse(uC3005lpt.textBox4.Text);
@@ -1418,7 +1417,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox5.Text, "^[0-9]*$") && uC3005lpt.textBox5.Text != "" && int.Parse(uC3005lpt.textBox5.Text) > 999 && int.Parse(uC3005lpt.textBox5.Text) < 2256)
+                        if (Regex.IsMatch(uC3005lpt.textBox5.Text, "^[0-9]*$") && uC3005lpt.textBox5.Text != "" && int.TryParse(uC3005lpt.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC3005lpt.textBox5.BackColor = SystemColors.Window;
                             UserDROAnOut2 = int.Parse(uC3005lpt.textBox5.Text);
@@ -1437,7 +1436,7 @@ internal partial class Module1
                     UC300StepperIO uC300stepperio = MG.UC300stepperio;
                     if (Sorsz == 0)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox2.Text, "^[0-9]*$") && uC300stepperio.textBox2.Text != "" && int.Parse(uC300stepperio.textBox2.Text) > 999 && int.Parse(uC300stepperio.textBox2.Text) < 2256)
+                        if (Regex.IsMatch(uC300stepperio.textBox2.Text, "^[0-9]*$") && uC300stepperio.textBox2.Text != "" && int.TryParse(uC300stepperio.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC300stepperio.textBox2.BackColor = SystemColors.Window;
                             UserDROAnIn1 = int.Parse(uC300stepperio.textBox2.Text);
@@ -1450,7 +1449,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox3.Text, "^[0-9]*$") && uC300stepperio.textBox3.Text != "" && int.Parse(uC300stepperio.textBox3.Text) > 999 && int.Parse(uC300stepperio.textBox3.Text) < 2256)
+                        if (Regex.IsMatch(uC300stepperio.textBox3.Text, "^[0-9]*$") && uC300stepperio.textBox3.Text != "" && int.TryParse(uC300stepperio.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC300stepperio.textBox3.BackColor = SystemColors.Window;
                             UserDROAnIn2 = int.Parse(uC300stepperio.textBox3.Text);
@@ -1463,7 +1462,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox4.Text, "^[0-9]*$") && uC300stepperio.textBox4.Text != "" && int.Parse(uC300stepperio.textBox4.Text) > 999 && int.Parse(uC300stepperio.textBox4.Text) < 2256)
+                        if (Regex.IsMatch(uC300stepperio.textBox4.Text, "^[0-9]*$") && uC300stepperio.textBox4.Text != "" && int.TryParse(uC300stepperio.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC300stepperio.textBox4.BackColor = SystemColors.Window;
                             UserDROAnOut1 = int.Parse(uC300stepperio.textBox4.Text);
@@ -1476,7 +1475,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox5.Text, "^[0-9]*$") && uC300stepperio.textBox5.Text != "" && int.Parse(uC300stepperio.textBox5.Text) > 999 && int.Parse(uC300stepperio.textBox5.Text) < 2256)
+                        if (Regex.IsMatch(uC300stepperio.textBox5.Text, "^[0-9]*$") && uC300stepperio.textBox5.Text != "" && int.TryParse(uC300stepperio.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
                             uC300stepperio.textBox5.BackColor = SystemColors.Window;
                             UserDROAnOut2 = int.Parse(uC300stepperio.textBox5.Text);
@@ -1495,7 +1494,7 @@ internal partial class Module1
                     MK44 mK = MG.MK44A;
                     if (Sorsz == 0)
                     {
-                        if (Regex.IsMatch(mK.textBox2.Text, "^[0-9]*$") && mK.textBox2.Text != "" && int.Parse(mK.textBox2.Text) > 999 && int.Parse(mK.textBox2.Text) < 2256)
+                        if (Regex.IsMatch(mK.textBox2.Text, "^[0-9]*$") && mK.textBox2.Text != "" && int.TryParse(mK.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
                             mK.textBox2.BackColor = SystemColors.Window;
                             UserDROAnIn1 = int.Parse(mK.textBox2.Text);
@@ -1508,7 +1507,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(mK.textBox3.Text, "^[0-9]*$") && mK.textBox3.Text != "" && int.Parse(mK.textBox3.Text) > 999 && int.Parse(mK.textBox3.Text) < 2256)
+                        if (Regex.IsMatch(mK.textBox3.Text, "^[0-9]*$") && mK.textBox3.Text != "" && int.TryParse(mK.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
                             mK.textBox3.BackColor = SystemColors.Window;
                             UserDROAnIn2 = int.Parse(mK.textBox3.Text);
@@ -1521,7 +1520,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(mK.textBox4.Text, "^[0-9]*$") && mK.textBox4.Text != "" && int.Parse(mK.textBox4.Text) > 999 && int.Parse(mK.textBox4.Text) < 2256)
+                        if (Regex.IsMatch(mK.textBox4.Text, "^[0-9]*$") && mK.textBox4.Text != "" && int.TryParse(mK.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
                             mK.textBox4.BackColor = SystemColors.Window;
                             UserDROAnOut1 = int.Parse(mK.textBox4.Text);
@@ -1534,7 +1533,7 @@ internal partial class Module1
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(mK.textBox5.Text, "^[0-9]*$") && mK.textBox5.Text != "" && int.Parse(mK.textBox5.Text) > 999 && int.Parse(mK.textBox5.Text) < 2256)
+                        if (Regex.IsMatch(mK.textBox5.Text, "^[0-9]*$") && mK.textBox5.Text != "" && int.TryParse(mK.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
                             mK.textBox5.BackColor = SystemColors.Window;
                             UserDROAnOut2 = int.Parse(mK.textBox5.Text);
@@ -1568,7 +1567,7 @@ internal partial class Module1
             {
                 if (xyzDemoDialog.textBox1.Text != "")
                 {
-                    num = int.Parse(xyzDemoDialog.textBox1.Text);
+                    int.TryParse(xyzDemoDialog.textBox1.Text, out num);
                     if (num < 1 || num > 999)
                     {
                         IndexPrescale = 1;
@@ -1612,7 +1611,7 @@ internal partial class Module1
             {
                 if (uC3005lpt.textBox1.Text != "")
                 {
-                    num = int.Parse(uC3005lpt.textBox1.Text);
+                    int.TryParse(uC3005lpt.textBox1.Text, out num);
                     if (num < 1 || num > 999)
                     {
                         IndexPrescale = 1;
@@ -1654,7 +1653,7 @@ internal partial class Module1
             {
                 if (uC300stepperio.textBox1.Text != "")
                 {
-                    num = int.Parse(uC300stepperio.textBox1.Text);
+                    int.TryParse(uC300stepperio.textBox1.Text, out num);
                     if (num < 1 || num > 999)
                     {
                         IndexPrescale = 1;
@@ -1696,7 +1695,7 @@ internal partial class Module1
             {
                 if (mK.textBox1.Text != "")
                 {
-                    num = int.Parse(mK.textBox1.Text);
+                    int.TryParse(mK.textBox1.Text, out num);
                     if (num < 1 || num > 999)
                     {
                         IndexPrescale = 1;
