@@ -595,7 +595,7 @@ internal partial class Module1
                     return controlPin;
                 case 2:
                 case 3:
-                    return pin < 10 || controlPin;
+                    return (pin > 0 && pin < 10) || controlPin;
                 default:
                     return false;
             }

@@ -1105,7 +1105,7 @@ internal partial class Module1
 		}
 		sbyte port = *(sbyte*)((int)axisBuffer + 163930);
 		sbyte pin = *(sbyte*)((int)axisBuffer + 163928);
-		// Board 10 allows pins 1, 14, 16 and 17 on every port, plus pins below 10 on ports 2 and
+		// Board 10 allows pins 1, 14, 16 and 17 on every port, plus pins 1 to 9 on ports 2 and
 		// 3. Board 4 adds pins 1 to 9 on port 1 and two pin ranges on port 5. Any other board
 		// accepts only port 1, pins 1 to 41.
 		if (MBNUM == 10)
@@ -1114,11 +1114,11 @@ internal partial class Module1
 			{
 				return true;
 			}
-			if (port == 2 && (pin < 10 || IsSharedPin(pin)))
+			if (port == 2 && ((pin > 0 && pin < 10) || IsSharedPin(pin)))
 			{
 				return true;
 			}
-			if (port == 3 && (pin < 10 || IsSharedPin(pin)))
+			if (port == 3 && ((pin > 0 && pin < 10) || IsSharedPin(pin)))
 			{
 				return true;
 			}
@@ -1173,11 +1173,11 @@ internal partial class Module1
 			{
 				return true;
 			}
-			if (port == 2 && (pin < 10 || IsSharedPin(pin)))
+			if (port == 2 && ((pin > 0 && pin < 10) || IsSharedPin(pin)))
 			{
 				return true;
 			}
-			if (port == 3 && (pin < 10 || IsSharedPin(pin)))
+			if (port == 3 && ((pin > 0 && pin < 10) || IsSharedPin(pin)))
 			{
 				return true;
 			}
@@ -1298,11 +1298,11 @@ internal partial class Module1
 			{
 				return true;
 			}
-			if (port == 2 && (pin < 10 || IsSharedPin(pin)))
+			if (port == 2 && ((pin > 0 && pin < 10) || IsSharedPin(pin)))
 			{
 				return true;
 			}
-			if (port == 3 && (pin < 10 || IsSharedPin(pin)))
+			if (port == 3 && ((pin > 0 && pin < 10) || IsSharedPin(pin)))
 			{
 				return true;
 			}
