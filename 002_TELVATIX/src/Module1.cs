@@ -1063,7 +1063,7 @@ internal partial class Module1
 		{
 			if (textBox.Text != "")
 			{
-				prescaler = int.Parse(textBox.Text);
+				int.TryParse(textBox.Text, out prescaler);
 			}
 			else
 			{
@@ -2537,7 +2537,7 @@ internal partial class Module1
 	{
 		// A DRO address must be all digits and between 1000 and 2255 inclusive. Anything else
 		// turns the box red and stores 0.
-		if (Regex.IsMatch(textBox.Text, "^[0-9]*$") && textBox.Text != "" && int.Parse(textBox.Text) > 999 && int.Parse(textBox.Text) < 2256)
+		if (Regex.IsMatch(textBox.Text, "^[0-9]*$") && textBox.Text != "" && int.TryParse(textBox.Text, out int value) && value > 999 && value < 2256)
 		{
 			textBox.BackColor = SystemColors.Window;
 			return int.Parse(textBox.Text);
