@@ -355,8 +355,7 @@ internal partial class Module1
                     continue;
                 }
                 sbyte b2 = *(sbyte*)((int)Engine + 164593 + num2 * 16);
-                // Only pins 1 to 15 get past this check. That makes the MK44 cases for pins 25 to
-                // 33 under port 4 unreachable through this path.
+                // Only pins 1 to 15 get past this check.
                 if (b2 < 16 && b2 > 0)
                 {
                     switch (b)
