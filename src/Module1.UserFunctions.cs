@@ -957,7 +957,7 @@ internal partial class Module1
         }
     }
     /// <summary>
-    /// Passes the message to kq with its length in bytes, counted up to the terminating zero. A
+    /// Passes the message to SetString with its length in bytes, counted up to the terminating zero. A
     /// null message gives length 0, and so does a message whose first byte is zero, because the
     /// scan loop is skipped. Example: for the bytes "ABC\0", ptr2 stops on the zero and the length
     /// is 3.
@@ -989,7 +989,7 @@ internal partial class Module1
                 }
                 num = (int)(ptr2 - msg);
             }
-            kq((ATL.az*)ptr, msg, num);
+            SetString((ATL.CStringT*)ptr, msg, num);
         }
     }
     /// <summary>

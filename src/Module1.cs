@@ -17,22 +17,22 @@ internal partial class Module1
 	internal static int domainUnloadStarted;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State vtableState;
+	internal static CrtImplementationDetails.Progress.State vtableState;
 
 	[FixedAddressValueType]
 	internal static bool moduleInitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State nativeState;
+	internal static CrtImplementationDetails.Progress.State nativeState;
 
 	[FixedAddressValueType]
 	internal static int unloadHandlerRegistered;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State processState;
+	internal static CrtImplementationDetails.Progress.State processState;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State appDomainState;
+	internal static CrtImplementationDetails.Progress.State appDomainState;
 
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
@@ -80,10 +80,10 @@ internal partial class Module1
 	public static extern void terminate();
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.ThisCall, EntryPoint = "DestroyString", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void DestroyString(std.q* p0);
+	public unsafe static extern void DestroyString(std.basic_string* p0);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.ThisCall, EntryPoint = "GetStringBuffer", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern sbyte* GetStringBuffer(std.q* p0);
+	public unsafe static extern sbyte* GetStringBuffer(std.basic_string* p0);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "new", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public unsafe static extern void* @new(uint p0);
@@ -107,13 +107,13 @@ internal partial class Module1
 	public unsafe static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.ThisCall, EntryPoint = "CreateString", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.q* CreateString(std.q* p0);
+	public unsafe static extern std.basic_string* CreateString(std.basic_string* p0);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.ThisCall, EntryPoint = "AssignString", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.q* AssignString(std.q* p0, std.q* p1);
+	public unsafe static extern std.basic_string* AssignString(std.basic_string* p0, std.basic_string* p1);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.ThisCall, EntryPoint = "AssignString", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.q* AssignString(std.q* p0, sbyte* p1);
+	public unsafe static extern std.basic_string* AssignString(std.basic_string* p0, sbyte* p1);
 
 	[DllImport("shell32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "ShellExecuteA", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public unsafe static extern HINSTANCE__* ShellExecuteA(HWND__* p0, sbyte* p1, sbyte* p2, sbyte* p3, sbyte* p4, int p5);
@@ -128,13 +128,13 @@ internal partial class Module1
 	public unsafe static extern int URLDownloadToFileA(IUnknown* p0, sbyte* p1, sbyte* p2, uint p3, IBindStatusCallback* p4);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "ConcatStrings", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.q* ConcatStrings(std.q* p0, std.q* p1, std.q* p2);
+	public unsafe static extern std.basic_string* ConcatStrings(std.basic_string* p0, std.basic_string* p1, std.basic_string* p2);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "ConcatStrings", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.q* ConcatStrings(std.q* p0, sbyte* p1, std.q* p2);
+	public unsafe static extern std.basic_string* ConcatStrings(std.basic_string* p0, sbyte* p1, std.basic_string* p2);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "ConcatStrings", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.q* ConcatStrings(std.q* p0, std.q* p1, sbyte* p2);
+	public unsafe static extern std.basic_string* ConcatStrings(std.basic_string* p0, std.basic_string* p1, sbyte* p2);
 
 	[DllImport("advapi32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "RegQueryValueExA", ExactSpelling = false, PreserveSig = true, SetLastError = true), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public unsafe static extern int RegQueryValueExA(HKEY__* p0, sbyte* p1, uint* p2, uint* p3, byte* p4, uint* p5);
@@ -354,7 +354,7 @@ internal partial class Module1
 		int result;
 		// Managed initialization is needed when the module is not yet marked initialized in either
 		// mode. In the second mode, native startup must also still be uninitialized.
-		if ((io() && !cu) || (ip() && !cw && __native_startup_state == __enative_startup_state.__uninitialized))
+		if ((IsDefaultDomain() && !defaultDomainInitialized) || (IsOtherDomain() && !otherDomainInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
 		{
 			result = 1;
 		}
@@ -382,34 +382,34 @@ internal partial class Module1
 
 	internal static void ResetProcessState()
 	{
-		processState = default(b.Progress.State);
+		processState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetNativeState()
 	{
-		nativeState = default(b.Progress.State);
+		nativeState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetAppDomainState()
 	{
-		appDomainState = default(b.Progress.State);
+		appDomainState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetVtableState()
 	{
-		vtableState = default(b.Progress.State);
+		vtableState = default(CrtImplementationDetails.Progress.State);
 	}
 
-	internal unsafe static void InitializeDefaultDomain(b.LanguageSupport* _this)
+	internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* _this)
 	{
-		SetHandleMessage((c*)_this, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		ir();
+		SetHandleMessage((gcroot*)_this, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		RunDefaultDomainCallback();
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void InitializeUninitializer(b.LanguageSupport* _this)
+	internal unsafe static void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* _this)
 	{
-		SetHandleMessage((c*)_this, "The C++ module failed to load during registration for the unload events.\n");
+		SetHandleMessage((gcroot*)_this, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer(new EventHandler(DomainUnload));
 	}
 
@@ -421,16 +421,16 @@ internal partial class Module1
 	internal unsafe static int DefaultDomainExitCallback(void* cookie)
 	{
 		_exit_callback();
-		// The flags are cleared after the exit callbacks run. Native startup is reset only when da
-		// shows it was started here.
-		cu = false;
-		if (da)
+		// The flags are cleared after the exit callbacks run. Native startup is reset only when it
+		// was started here.
+		defaultDomainInitialized = false;
+		if (nativeStartedHere)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			da = false;
+			nativeStartedHere = false;
 		}
-		cw = false;
+		otherDomainInitialized = false;
 		return 0;
 	}
 
@@ -443,29 +443,29 @@ internal partial class Module1
 			// events see 1 and return.
 			if (Interlocked.Exchange(ref domainUnloadStarted, 1) == 0)
 			{
-				// The final teardown runs only for the last user of cx.
-				bool flag = Interlocked.Decrement(ref cx) == 0;
+				// The final teardown runs only for the last user.
+				bool flag = Interlocked.Decrement(ref userCount) == 0;
 				_app_exit_callback();
 				if (flag)
 				{
-					jj();
+					TeardownLastUser();
 				}
 			}
 		}
 	}
 
 	[DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void CleanupLanguageSupport(b.LanguageSupport* _this, Exception innerException)
+	internal unsafe static void CleanupLanguageSupport(CrtImplementationDetails.LanguageSupport* _this, Exception innerException)
 	{
 		try
 		{
 			// The decrement comes before the callbacks, so the last-user test reflects this caller
 			// only.
-			bool flag = Interlocked.Decrement(ref cx) == 0;
+			bool flag = Interlocked.Decrement(ref userCount) == 0;
 			RunAppExitCallbacks();
 			if (flag)
 			{
-				jj();
+				TeardownLastUser();
 			}
 		}
 		catch (Exception innerException2)
@@ -479,25 +479,25 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void InitializeLanguageSupport(b.LanguageSupport* _this)
+	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* _this)
 	{
 		bool flag = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetHandleMessage((c*)_this, "The C++ module failed to load.\n");
+			SetHandleMessage((gcroot*)_this, "The C++ module failed to load.\n");
 			// The increment sits in a finally block so it cannot be cut off partway through. flag
-			// is therefore true exactly when cx was raised, and cleanup can decrement it safely.
+			// is therefore true exactly when userCount was raised, and cleanup can decrement it safely.
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref cx);
+				Interlocked.Increment(ref userCount);
 				flag = true;
 			}
-			jg(_this);
+			RunInitializers(_this);
 		}
 		catch (Exception innerException)
 		{
@@ -505,9 +505,9 @@ internal partial class Module1
 			{
 				CleanupLanguageSupport(_this, innerException);
 			}
-			// If load fails, cx has already been raised, so it is undone first. Then the stored
+			// If load fails, userCount has already been raised, so it is undone first. Then the stored
 			// message is rethrown wrapped around the original error.
-			ThrowModuleLoadException(GetHandleMessage((c*)_this), innerException);
+			ThrowModuleLoadException(GetHandleMessage((gcroot*)_this), innerException);
 		}
 		catch
 		{
@@ -515,23 +515,23 @@ internal partial class Module1
 			{
 				CleanupLanguageSupport(_this, null);
 			}
-			ThrowModuleLoadException(GetHandleMessage((c*)_this), null);
+			ThrowModuleLoadException(GetHandleMessage((gcroot*)_this), null);
 		}
 	}
 
-	internal unsafe static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* _this)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* _this)
 	{
-		CreateHandle((c*)_this);
+		CreateHandle((gcroot*)_this);
 		return _this;
 	}
 
-	internal unsafe static void DestroyLanguageSupport(b.LanguageSupport* _this)
+	internal unsafe static void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* _this)
 	{
-		FreeHandle((c*)_this);
+		FreeHandle((gcroot*)_this);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static c* CreateHandle(c* s)
+	internal unsafe static gcroot* CreateHandle(gcroot* s)
 	{
 		// The handle is stored in the first 4 bytes of s as an int, which only holds on 32-bit
 		// processes. FreeHandle writes 0 back to that slot after freeing.
@@ -541,7 +541,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void FreeHandle(c* s)
+	internal unsafe static void FreeHandle(gcroot* s)
 	{
 		IntPtr value = new IntPtr(*(int*)s);
 		GCHandle gCHandle = (GCHandle)value;
@@ -550,7 +550,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static c* SetHandleMessage(c* s, string message)
+	internal unsafe static gcroot* SetHandleMessage(gcroot* s, string message)
 	{
 		IntPtr value = new IntPtr(*(int*)s);
 		GCHandle gCHandle = (GCHandle)value;
@@ -558,7 +558,7 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static string GetHandleMessage(c* s)
+	internal unsafe static string GetHandleMessage(gcroot* s)
 	{
 		IntPtr value = new IntPtr(*(int*)s);
 		GCHandle gCHandle = (GCHandle)value;
@@ -581,7 +581,7 @@ internal partial class Module1
 	internal static bool IsLockCreated()
 	{
 		int result;
-		if (jv() == null)
+		if (GetLockObject() == null)
 		{
 			result = 0;
 		}
@@ -601,7 +601,7 @@ internal partial class Module1
 		{
 			object lockObject = new object();
 			lockHandle = null;
-			ju(lockObject);
+			SetLockObject(lockObject);
 			lockRefCount = 0;
 		}
 		lockRefCount++;
@@ -616,7 +616,7 @@ internal partial class Module1
 		{
 			// AcquireLock returns false and does nothing if the lock was never created. Callers
 			// must check the result before calling ReleaseLock.
-			Monitor.Enter(jv());
+			Monitor.Enter(GetLockObject());
 			result = true;
 		}
 		return result;
@@ -629,7 +629,7 @@ internal partial class Module1
 		bool result = false;
 		if (IsLockCreated())
 		{
-			Monitor.Exit(jv());
+			Monitor.Exit(GetLockObject());
 			result = true;
 		}
 		return result;
@@ -651,7 +651,7 @@ internal partial class Module1
 		lockRefCount--;
 		if (lockRefCount == 0)
 		{
-			jw();
+			FreeLockObject();
 		}
 	}
 
@@ -666,11 +666,11 @@ internal partial class Module1
 			// just after and assumes 32-bit pointers.
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			void* ptr = _encode_pointer((void*)intPtr);
-			di = (delegate*<void>*)ptr;
+			__onexitbegin_m = (delegate*<void>*)ptr;
 			// Begin and end start at the same place, meaning the list is empty. The stored pointer
 			// is encoded, so it must be decoded before use.
-			dj = di;
-			dh = 32u;
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -695,7 +695,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]
@@ -709,7 +709,7 @@ internal partial class Module1
 		return (delegate*<void*>)functionPointer.ToPointer();
 	}
 
-	internal unsafe static void DeletePointer(std.ah* _this)
+	internal unsafe static void DeletePointer(std.auto_ptr* _this)
 	{
 		uint pointer = (uint)(*(int*)_this);
 		// A zero pointer is skipped, so deleting an empty slot does nothing.
@@ -721,7 +721,7 @@ internal partial class Module1
 
 	internal unsafe static void RegisterExitHandler()
 	{
-		_atexit_m((delegate*<void>)(&kl));
+		_atexit_m((delegate*<void>)(&ExitHandler));
 	}
 
 	internal unsafe static void piUpdate()
@@ -2823,10 +2823,10 @@ internal partial class Module1
 
 	internal static void ThrowOutOfMemory()
 	{
-		ki(-2147024882);
+		AtlThrow(-2147024882);
 	}
 
-	internal unsafe static void EnsureWritable(ATL.az* str, int nLength)
+	internal unsafe static void EnsureWritable(ATL.CStringT* str, int nLength)
 	{
 		// The string's header sits 16 bytes before the character pointer. It holds the length at
 		// +4, the allocated size at +8 and the reference count at +12.
@@ -2842,7 +2842,7 @@ internal partial class Module1
 		// of growing it in place.
 		if (*(int*)((int)data + 12) > 1)
 		{
-			kv(str, nLength);
+			Fork(str, nLength);
 			return;
 		}
 		int allocated = *(int*)((int)data + 8);
@@ -2865,6 +2865,6 @@ internal partial class Module1
 		{
 			newLength = nLength;
 		}
-		kw(str, newLength);
+		Reallocate(str, newLength);
 	}
 }

@@ -453,7 +453,7 @@ internal partial class Module1
                 length++;
             }
         }
-        kq((ATL.az*)errorText, msg, length);
+        SetString((ATL.CStringT*)errorText, msg, length);
     }
 
     internal static unsafe void CoordLoad()

@@ -11,12 +11,12 @@ internal enum __enative_startup_state
 	__initialized
 }
 
-internal struct c
+internal struct gcroot
 {
 	internal int handle;
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal static class Progress
 	{
@@ -40,11 +40,11 @@ namespace b
 
 namespace std
 {
-	internal struct q
+	internal struct basic_string
 	{
 	}
 
-	internal struct ah
+	internal struct auto_ptr
 	{
 	}
 }
@@ -52,7 +52,7 @@ namespace std
 namespace ATL
 {
 	/// <summary>A CString: its one 32-bit field points at the characters, just past the header.</summary>
-	internal struct az
+	internal struct CStringT
 	{
 		internal int pszData;
 	}
@@ -75,90 +75,90 @@ internal partial class Module1
 
 	internal static __enative_startup_state __native_startup_state;
 
-	internal static bool cu;
+	internal static bool defaultDomainInitialized;
 
-	internal static bool cw;
+	internal static bool otherDomainInitialized;
 
-	internal static bool da;
+	internal static bool nativeStartedHere;
 
-	internal static int cx;
+	internal static int userCount;
 
-	internal unsafe static delegate*<void>* di;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
 
-	internal unsafe static delegate*<void>* dj;
+	internal unsafe static delegate*<void>* __onexitend_m;
 
-	internal static uint dh;
+	internal static uint __exit_list_size;
 
 	/// <summary>Whether the module runs in the default application domain.</summary>
-	internal static bool io()
+	internal static bool IsDefaultDomain()
 	{
 		return AppDomain.CurrentDomain.IsDefaultAppDomain();
 	}
 
 	/// <summary>Whether the module runs in another application domain.</summary>
-	internal static bool ip()
+	internal static bool IsOtherDomain()
 	{
 		return !AppDomain.CurrentDomain.IsDefaultAppDomain();
 	}
 
 	/// <summary>Initialises the default domain.</summary>
-	internal unsafe static void ir()
+	internal unsafe static void RunDefaultDomainCallback()
 	{
 		DefaultDomainCallback(null);
 	}
 
 	/// <summary>The language support's initialisation: default domain, then the unload handler.</summary>
-	internal unsafe static void jg(b.LanguageSupport* _this)
+	internal unsafe static void RunInitializers(CrtImplementationDetails.LanguageSupport* _this)
 	{
 		InitializeDefaultDomain(_this);
 		InitializeUninitializer(_this);
-		cu = true;
-		cw = true;
+		defaultDomainInitialized = true;
+		otherDomainInitialized = true;
 	}
 
 	/// <summary>The last user's teardown: the lock reference taken at start-up is dropped.</summary>
-	internal static void jj()
+	internal static void TeardownLastUser()
 	{
 		RemoveLockReference();
 	}
 
-	internal unsafe static object jv()
+	internal unsafe static object GetLockObject()
 	{
 		return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target;
 	}
 
-	internal unsafe static void ju(object lockObject)
+	internal unsafe static void SetLockObject(object lockObject)
 	{
 		lockHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(lockObject));
 	}
 
-	internal unsafe static void jw()
+	internal unsafe static void FreeLockObject()
 	{
 		GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
 		lockHandle = null;
 	}
 
 	/// <summary>The exit handler: runs the process exit list.</summary>
-	internal static void kl()
+	internal static void ExitHandler()
 	{
 		_exit_callback();
 	}
 
 	internal unsafe static int _atexit_m(delegate*<void> func)
 	{
-		if (di == null || dj - di >= dh)
+		if (__onexitbegin_m == null || __onexitend_m - __onexitbegin_m >= __exit_list_size)
 		{
 			return -1;
 		}
-		*dj = func;
-		dj++;
+		*__onexitend_m = func;
+		__onexitend_m++;
 		return 0;
 	}
 
 	internal unsafe static void _exit_callback()
 	{
-		RunExitList(di, dj);
-		dj = di;
+		RunExitList(__onexitbegin_m, __onexitend_m);
+		__onexitend_m = __onexitbegin_m;
 	}
 
 	internal unsafe static void _app_exit_callback()
@@ -177,13 +177,13 @@ internal partial class Module1
 	}
 
 	/// <summary>AtlThrow: raises the exception for an HRESULT.</summary>
-	internal static void ki(int hr)
+	internal static void AtlThrow(int hr)
 	{
 		Marshal.ThrowExceptionForHR(hr);
 	}
 
 	/// <summary>CString Fork: a private copy of a shared buffer, the old one losing a reference.</summary>
-	internal unsafe static void kv(ATL.az* str, int nLength)
+	internal unsafe static void Fork(ATL.CStringT* str, int nLength)
 	{
 		ATL.CStringData* old = (ATL.CStringData*)(str->pszData - 16);
 		CopyStringData(str, nLength);
@@ -191,13 +191,13 @@ internal partial class Module1
 	}
 
 	/// <summary>CString Reallocate: the buffer grows to hold nLength characters.</summary>
-	internal unsafe static void kw(ATL.az* str, int nLength)
+	internal unsafe static void Reallocate(ATL.CStringT* str, int nLength)
 	{
 		CopyStringData(str, nLength);
 	}
 
 	/// <summary>CString SetString: the first nLength characters of pszSrc become the text.</summary>
-	internal unsafe static void kq(ATL.az* str, sbyte* pszSrc, int nLength)
+	internal unsafe static void SetString(ATL.CStringT* str, sbyte* pszSrc, int nLength)
 	{
 		EnsureWritable(str, nLength);
 		sbyte* chars = (sbyte*)str->pszData;
@@ -209,7 +209,7 @@ internal partial class Module1
 		((ATL.CStringData*)(str->pszData - 16))->nDataLength = nLength;
 	}
 
-	private unsafe static void CopyStringData(ATL.az* str, int nLength)
+	private unsafe static void CopyStringData(ATL.CStringT* str, int nLength)
 	{
 		ATL.CStringData* old = (ATL.CStringData*)(str->pszData - 16);
 		// The string is read through 32-bit pointers, so its new buffer lies below 2 GiB.
