@@ -102,7 +102,7 @@ internal partial class Module1
 
 	internal static bool THCDwellEnable;
 
-	internal static bool gy;
+	internal static bool ETHBusy;
 
 	internal static bool injog;
 
@@ -194,11 +194,11 @@ internal partial class Module1
 
 	internal static int UCRstatus;
 
-	internal static bool hu;
+	internal static bool USBInitPending;
 
-	internal static int C;
+	internal static int Reconnect;
 
-	internal static bool hl = true;
+	internal static bool GridEnabledLook = true;
 
 	internal static bool EncEnable;
 

@@ -169,11 +169,11 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void MegszRutin()
 	{
-		// C = 1: the link to the board came back, so it gets its parameters again.
-		if (C == 1)
+		// Reconnect = 1: the link to the board came back, so it gets its parameters again.
+		if (Reconnect == 1)
 		{
 			ParamLoad = true;
-			C = 0;
+			Reconnect = 0;
 		}
 		int commands = 0;
 		if (Stop)

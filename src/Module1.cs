@@ -877,11 +877,11 @@ internal partial class Module1
 		// CoordLoad and the limit reload run while write_mutex is still held, so the board sees
 		// the new offsets before any other writer.
 		CoordLoad();
-		if (!gy)
+		if (!ETHBusy)
 		{
-			gy = true;
+			ETHBusy = true;
 			ETHSzLimitLoad();
-			gy = false;
+			ETHBusy = false;
 		}
 		ReleaseMutex(write_mutex);
 	}
@@ -942,13 +942,13 @@ internal partial class Module1
 					// The home speed is a per-axis integer times a per-axis percentage divided by
 					// 100. For example, 2000 at 50.0 gives 1000.
 					HomeSpeed = *(int*)(axis * 4 + (int)MainPlanner + 801584) * *(double*)(axis * 8 + (int)MainPlanner + 586952) / 100.0;
-					// gy is a reentrancy guard. ETHHomeOn is skipped if another ETH call in this
+					// ETHBusy is a reentrancy guard. ETHHomeOn is skipped if another ETH call in this
 					// module is already running.
-					if (!gy)
+					if (!ETHBusy)
 					{
-						gy = true;
+						ETHBusy = true;
 						ETHHomeOn();
-						gy = false;
+						ETHBusy = false;
 					}
 					*(sbyte*)((int)MainPlanner + 2384336) = 0;
 					*(sbyte*)((int)Engine + 166784) = 1;
@@ -1045,12 +1045,12 @@ internal partial class Module1
 		Ap16 = aOffset;
 		Bp16 = bOffset;
 		Cp16 = cOffset;
-		// The same gy guard keeps ETHCoord from running inside another ETH call.
-		if (!gy)
+		// The same ETHBusy guard keeps ETHCoord from running inside another ETH call.
+		if (!ETHBusy)
 		{
-			gy = true;
+			ETHBusy = true;
 			ETHCoord();
-			gy = false;
+			ETHBusy = false;
 		}
 	}
 

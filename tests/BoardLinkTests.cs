@@ -25,7 +25,7 @@ namespace TELVATIX.Tests
             }
             Module1.write_mutex = mutex;
             Module1.ParamLoad = Module1.Stop = Module1.Probe = Module1.ProbeEnd = false;
-            Module1.HomeRun = Module1.ProbeJB = Module1.SPon = Module1.gy = false;
+            Module1.HomeRun = Module1.ProbeJB = Module1.SPon = Module1.ETHBusy = false;
             Module1.SpindleDir = 0;
             Module1.GetDro = null;
             Module1.SetDro = null;

@@ -94,7 +94,7 @@ namespace TELVATIX.Tests
         public void DeviceChangeMessagesRescanWhenTheDeviceGoesAndComesBack()
         {
             Module1.UCRstatus = 1;
-            Module1.C = 0;
+            Module1.Reconnect = 0;
             board.Dispose();
             board = null;
             Message removed = Message.Create(IntPtr.Zero, 0x219, (IntPtr)0x8004, IntPtr.Zero);
@@ -102,10 +102,10 @@ namespace TELVATIX.Tests
             Assert.False(usb.isDeviceAttached());
             Assert.False(Module1.ConnectedUSB);
             Assert.Equal(0, Module1.UCRstatus);
-            Assert.Equal(1, Module1.C);
+            Assert.Equal(1, Module1.Reconnect);
 
             board = new BoardProcess($"--inputs 1,2,3,4 --usb {DevicePath}");
-            Module1.C = 0;
+            Module1.Reconnect = 0;
             // The demo dialog forwards its window messages to the link.
             using (var window = new Window())
             {
@@ -114,7 +114,7 @@ namespace TELVATIX.Tests
             Assert.True(usb.isDeviceAttached());
             Assert.True(Module1.ConnectedUSB);
             Assert.Equal(1, Module1.UCRstatus);
-            Assert.Equal(1, Module1.C);
+            Assert.Equal(1, Module1.Reconnect);
             Assert.Equal(4, Status()[9]);
         }
 
@@ -142,24 +142,24 @@ namespace TELVATIX.Tests
         public void DetachingSetsTheFlagsAndTheReconnectState()
         {
             Module1.UCRstatus = 1;
-            Module1.C = 0;
+            Module1.Reconnect = 0;
             usb.detachUsbDevice();
             Assert.False(usb.isDeviceAttached() || usb.isDeviceBroken() || Module1.ConnectedUSB);
-            Assert.Equal(0, Module1.C);
+            Assert.Equal(0, Module1.Reconnect);
 
             usb.findDevice();
             usb.detachBrokenUsbDevice();
             Assert.False(usb.isDeviceAttached() || Module1.ConnectedUSB);
             Assert.True(usb.isDeviceBroken());
             Assert.Equal(0, Module1.UCRstatus);
-            Assert.Equal(1, Module1.C);
+            Assert.Equal(1, Module1.Reconnect);
 
             usb.findDevice();
             Module1.UCRstatus = 10;
-            Module1.hu = false;
+            Module1.USBInitPending = false;
             usb.detachBrokenUsbDevice();
             Assert.Equal(10, Module1.UCRstatus);
-            Assert.True(Module1.hu);
+            Assert.True(Module1.USBInitPending);
         }
 
         [Fact]

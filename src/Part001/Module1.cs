@@ -315,13 +315,13 @@ internal partial class Module1
         // CoordLoad reloads every axis from the engine, so any axis left unselected is refreshed
         // as well.
         CoordLoad();
-        // The gy guard keeps the ETH calls from running again if they come back into this code; it
+        // The ETHBusy guard keeps the ETH calls from running again if they come back into this code; it
         // is set only around the call.
-        if (!gy)
+        if (!ETHBusy)
         {
-            gy = true;
+            ETHBusy = true;
             ETHSzLimitLoad();
-            gy = false;
+            ETHBusy = false;
         }
         ReleaseMutex(write_mutex);
     }
@@ -387,11 +387,11 @@ internal partial class Module1
         {
             // Speed is a percentage of the axis value: a value of 1000 at 50% gives 500.
             HomeSpeed = *(int*)(planner + 801584 + axis * 4) * *(double*)(planner + 586952 + axis * 8) / 100d;
-            if (!gy)
+            if (!ETHBusy)
             {
-                gy = true;
+                ETHBusy = true;
                 ETHHomeOn();
-                gy = false;
+                ETHBusy = false;
             }
             planner[2384336] = 0;
             engine[166784] = 1;
@@ -488,11 +488,11 @@ internal partial class Module1
         Ap16 = a;
         Bp16 = b;
         Cp16 = c;
-        if (!gy)
+        if (!ETHBusy)
         {
-            gy = true;
+            ETHBusy = true;
             ETHCoord();
-            gy = false;
+            ETHBusy = false;
         }
     }
 

@@ -197,20 +197,21 @@ namespace TELVATIX
         }
 
         /// <summary>
-        /// Module1.hl records whether the grid is drawn in its enabled look. Only a change to
-        /// enabled while hl is false restores normal colours; every other case, including an enable
-        /// while hl is already true, paints the grey disabled look and clears hl.
+        /// Module1.GridEnabledLook records whether the grid is drawn in its enabled look. Only a
+        /// change to enabled while it is false restores normal colours; every other case,
+        /// including an enable while it is already true, paints the grey disabled look and clears
+        /// it.
         /// </summary>
         private void dataGridView1_EnabledChanged(object sender, EventArgs e)
         {
-            if (!Module1.hl && dataGridView1.Enabled)
+            if (!Module1.GridEnabledLook && dataGridView1.Enabled)
             {
                 dataGridView1.DefaultCellStyle.BackColor = SystemColors.Window;
                 dataGridView1.DefaultCellStyle.ForeColor = SystemColors.ControlText;
                 dataGridView1.ColumnHeadersDefaultCellStyle.BackColor = SystemColors.Control;
                 dataGridView1.ColumnHeadersDefaultCellStyle.ForeColor = SystemColors.ControlText;
                 dataGridView1.EnableHeadersVisualStyles = true;
-                Module1.hl = true;
+                Module1.GridEnabledLook = true;
             }
             else
             {
@@ -222,7 +223,7 @@ namespace TELVATIX
                 // Clearing the current cell drops the selection highlight so a disabled grid shows
                 // no active pin.
                 dataGridView1.CurrentCell = null;
-                Module1.hl = false;
+                Module1.GridEnabledLook = false;
             }
         }
         /// <summary>

@@ -85,7 +85,7 @@ public unsafe partial class usbHidCommunication : IDisposable
                         Module1.ConnectedUSB = s_deviceAttached;
                         if (s_deviceAttached == true)
                         {
-                            // When UCRstatus is 10 it is left unchanged and hu is set instead.
+                            // When UCRstatus is 10 it is left unchanged and USBInitPending is set instead.
                             // Both branches set C to 1.
                             if (Module1.UCRstatus != 10)
                             {
@@ -93,9 +93,9 @@ public unsafe partial class usbHidCommunication : IDisposable
                             }
                             else
                             {
-                                Module1.hu = true;  // the worker thread will complete the initialisation
+                                Module1.USBInitPending = true;  // the worker thread will complete the initialisation
                             }
-                            Module1.C = 1;  //Ensure reconnect
+                            Module1.Reconnect = 1;  //Ensure reconnect
 
                         }  //deviceAttached
                         else
@@ -106,9 +106,9 @@ public unsafe partial class usbHidCommunication : IDisposable
                             }
                             else
                             {
-                                Module1.hu = true;  // the worker thread will complete the initialisation
+                                Module1.USBInitPending = true;  // the worker thread will complete the initialisation
                             }
-                            Module1.C = 1;  //Ensure reconnect
+                            Module1.Reconnect = 1;  //Ensure reconnect
                         } //!deviceAttached
                         break;
                 }  //switch( m.WParam.ToInt32)
@@ -404,10 +404,10 @@ public unsafe partial class usbHidCommunication : IDisposable
                 }
                 else
                 {
-                    Module1.hu = true;    // the worker thread will complete the initialisation
+                    Module1.USBInitPending = true;    // the worker thread will complete the initialisation
 
                 }
-                Module1.C = 1;  //Ensure reconnect
+                Module1.Reconnect = 1;  //Ensure reconnect
             }  //endif
 
     }
