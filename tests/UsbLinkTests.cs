@@ -97,7 +97,7 @@ namespace TELVATIX.Tests
             Module1.Reconnect = 0;
             board.Dispose();
             board = null;
-            Message removed = Message.Create(IntPtr.Zero, 0x219, (IntPtr)0x8004, IntPtr.Zero);
+            Message removed = Message.Create(IntPtr.Zero, usbHidCommunication.WM_DEVICECHANGE, (IntPtr)0x8004, IntPtr.Zero);
             usb.handleDeviceChangeMessages(ref removed);
             Assert.False(usb.isDeviceAttached());
             Assert.False(Module1.ConnectedUSB);

@@ -18,17 +18,17 @@ namespace TELVATIX
 
         internal BoardWindow(int monitorTop, Action stepRateChanged, Action prescalerChanged, int window)
         {
-            TextBox[] t = { textBox1 = new TextBox(), textBox2 = new TextBox(), textBox3 = new TextBox(), textBox4 = new TextBox(), textBox5 = new TextBox() };
+            TextBox[] texts = { textBox1 = new TextBox(), textBox2 = new TextBox(), textBox3 = new TextBox(), textBox4 = new TextBox(), textBox5 = new TextBox() };
             for (int i = 0; i < 5; i++)
             {
-                t[i].SetBounds(10 + i * 70, 40, 60, 20);
+                texts[i].SetBounds(10 + i * 70, 40, 60, 20);
             }
             textBox1.Text = "1";
             comboBox1 = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(10, 10, 90, 21) };
             comboBox1.Items.AddRange(new object[] { "100 kHz", "50 kHz", "25 kHz" });
             comboBox1.SelectedIndex = 0;
             monitorGrid = new DataGridView { Bounds = new Rectangle(10, monitorTop, 340, 470 - monitorTop), ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            Controls.AddRange(t);
+            Controls.AddRange(texts);
             Controls.AddRange(new Control[] { comboBox1, monitorGrid });
             ClientSize = new Size(360, 480);
             comboBox1.SelectedIndexChanged += (sender, e) => stepRateChanged();

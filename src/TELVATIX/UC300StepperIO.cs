@@ -15,16 +15,16 @@ namespace TELVATIX
         {
             // A row a motor: axis, direction, step mode, current, resting current, in the boxes
             // piStopPlug saves as Motor*1 to Motor*4.
-            ComboBox[] m = { comboBox2 = new ComboBox(), comboBox21 = new ComboBox(), comboBox3 = new ComboBox(), comboBox4 = new ComboBox(), comboBox5 = new ComboBox(), comboBox9 = new ComboBox(), comboBox20 = new ComboBox(), comboBox8 = new ComboBox(), comboBox7 = new ComboBox(), comboBox6 = new ComboBox(), comboBox13 = new ComboBox(), comboBox19 = new ComboBox(), comboBox12 = new ComboBox(), comboBox11 = new ComboBox(), comboBox10 = new ComboBox(), comboBox17 = new ComboBox(), comboBox18 = new ComboBox(), comboBox16 = new ComboBox(), comboBox15 = new ComboBox(), comboBox14 = new ComboBox() };
-            object[][] mi = { new object[] { "X", "Y", "Z", "A", "B", "C" }, new object[] { "Normal", "Negated" }, new object[] { "Full step", "Half step", "1/4 step", "1/8 step", "1/16 step" }, new object[] { "0.5 A", "1.0 A", "1.5 A", "2.0 A", "2.5 A", "3.0 A" }, new object[] { "Full", "Half", "Off" } };
+            ComboBox[] motorBoxes = { comboBox2 = new ComboBox(), comboBox21 = new ComboBox(), comboBox3 = new ComboBox(), comboBox4 = new ComboBox(), comboBox5 = new ComboBox(), comboBox9 = new ComboBox(), comboBox20 = new ComboBox(), comboBox8 = new ComboBox(), comboBox7 = new ComboBox(), comboBox6 = new ComboBox(), comboBox13 = new ComboBox(), comboBox19 = new ComboBox(), comboBox12 = new ComboBox(), comboBox11 = new ComboBox(), comboBox10 = new ComboBox(), comboBox17 = new ComboBox(), comboBox18 = new ComboBox(), comboBox16 = new ComboBox(), comboBox15 = new ComboBox(), comboBox14 = new ComboBox() };
+            object[][] motorItems = { new object[] { "X", "Y", "Z", "A", "B", "C" }, new object[] { "Normal", "Negated" }, new object[] { "Full step", "Half step", "1/4 step", "1/8 step", "1/16 step" }, new object[] { "0.5 A", "1.0 A", "1.5 A", "2.0 A", "2.5 A", "3.0 A" }, new object[] { "Full", "Half", "Off" } };
             for (int i = 0; i < 20; i++)
             {
-                m[i].DropDownStyle = ComboBoxStyle.DropDownList;
-                m[i].SetBounds(10 + i % 5 * 70, 70 + i / 5 * 26, 64, 21);
-                m[i].Items.AddRange(mi[i % 5]);
-                m[i].SelectedIndex = i % 5 == 0 ? i / 5 : 0;
+                motorBoxes[i].DropDownStyle = ComboBoxStyle.DropDownList;
+                motorBoxes[i].SetBounds(10 + i % 5 * 70, 70 + i / 5 * 26, 64, 21);
+                motorBoxes[i].Items.AddRange(motorItems[i % 5]);
+                motorBoxes[i].SelectedIndex = i % 5 == 0 ? i / 5 : 0;
             }
-            Controls.AddRange(m);
+            Controls.AddRange(motorBoxes);
         }
     }
 }

@@ -298,7 +298,7 @@ namespace TELVATIX
 
         /// <summary>
         /// When disposing managed resources, base.Dispose(true) runs in finally so the form is
-        /// released even if lt throws.
+        /// released even if DisposeComponents throws.
         /// </summary>
         protected override void Dispose(bool e)
         {
@@ -306,7 +306,7 @@ namespace TELVATIX
             {
                 try
                 {
-                    lt();
+                    DisposeComponents();
                 }
                 finally
                 {

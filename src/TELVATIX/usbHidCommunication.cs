@@ -54,8 +54,8 @@ public unsafe partial class usbHidCommunication : IDisposable
 
     }
 
-    /// The mp() function detaches the USB device.
-    void mp()
+    /// The detach() function detaches the USB device.
+    void detach()
     {
         detachUsbDevice();
     }
