@@ -162,13 +162,13 @@ internal partial class Module1
             {
                 if (*(byte*)((int)Engine + 166367) == 0)
                 {
-                    int num = *(int*)((int)MainPlanner + 1176604);
+                    int direction = *(int*)((int)MainPlanner + 1176604);
                     // A dwell is inserted only when the spindle is already on and the direction is
                     // changing. Which of the two planner delay values is used depends on the new
                     // direction.
-                    if (SpindleDir != num && SPon)
+                    if (SpindleDir != direction && SPon)
                     {
-                        if (num != 0)
+                        if (direction != 0)
                         {
                             piDoDwell(*(double*)((int)MainPlanner + 1176952));
                         }
@@ -220,31 +220,31 @@ internal partial class Module1
             {
                 if (MBNUM == 5)
                 {
-                    UC300StepperIO uC300stepperio = MG.UC300stepperio;
-                    uC300stepperio.Text = ("UC300 Stepper V" + '1' + '.' + '0' + '3' + '4');
-                    uC300stepperio.Visible = true;
-                    uC300stepperio.BringToFront();
+                    UC300StepperIO stepper = MG.UC300stepperio;
+                    stepper.Text = ("UC300 Stepper V" + '1' + '.' + '0' + '3' + '4');
+                    stepper.Visible = true;
+                    stepper.BringToFront();
                 }
                 else if (MBNUM == 10)
                 {
-                    UC3005LPT uC3005lpt = MG.UC3005lpt;
-                    uC3005lpt.Text = ("UC300 5LPT V" + '1' + '.' + '0' + '3' + '4');
-                    uC3005lpt.Visible = true;
-                    uC3005lpt.BringToFront();
+                    UC3005LPT lpt = MG.UC3005lpt;
+                    lpt.Text = ("UC300 5LPT V" + '1' + '.' + '0' + '3' + '4');
+                    lpt.Visible = true;
+                    lpt.BringToFront();
                 }
                 else if (MBNUM == 4)
                 {
-                    MK44 mK = MG.MK44A;
-                    mK.Text = ("UC300-MK44 In/Out monitor  V" + '1' + '.' + '0' + '3' + '4');
-                    mK.Visible = true;
-                    mK.BringToFront();
+                    MK44 mk44 = MG.MK44A;
+                    mk44.Text = ("UC300-MK44 In/Out monitor  V" + '1' + '.' + '0' + '3' + '4');
+                    mk44.Visible = true;
+                    mk44.BringToFront();
                 }
                 else
                 {
-                    XYZDemoDialog xYZDemoDialog = MG.xyzDemoDialog;
-                    xYZDemoDialog.Text = ("UC300  In/Out monitor  V" + '1' + '.' + '0' + '3' + '4');
-                    xYZDemoDialog.Visible = true;
-                    xYZDemoDialog.BringToFront();
+                    XYZDemoDialog xyzDemoDialog = MG.xyzDemoDialog;
+                    xyzDemoDialog.Text = ("UC300  In/Out monitor  V" + '1' + '.' + '0' + '3' + '4');
+                    xyzDemoDialog.Visible = true;
+                    xyzDemoDialog.BringToFront();
                 }
             }
         }
@@ -349,19 +349,19 @@ internal partial class Module1
                 {
                     continue;
                 }
-                sbyte b = *(sbyte*)((int)Engine + 164594 + num2 * 16);
-                if (b == 0)
+                sbyte port = *(sbyte*)((int)Engine + 164594 + num2 * 16);
+                if (port == 0)
                 {
                     continue;
                 }
-                sbyte b2 = *(sbyte*)((int)Engine + 164593 + num2 * 16);
+                sbyte pin = *(sbyte*)((int)Engine + 164593 + num2 * 16);
                 // Only pins 1 to 15 get past this check.
-                if (b2 < 16 && b2 > 0)
+                if (pin < 16 && pin > 0)
                 {
-                    switch (b)
+                    switch (port)
                     {
                         case 1:
-                            switch (b2)
+                            switch (pin)
                             {
                                 case 2:
                                     SetInp(num2, INPB & 0x4000);
@@ -405,7 +405,7 @@ internal partial class Module1
                             }
                             break;
                         case 2:
-                            switch (b2)
+                            switch (pin)
                             {
                                 case 10:
                                     SetInp(num2, INPB & 0x80);
@@ -425,7 +425,7 @@ internal partial class Module1
                             }
                             break;
                         case 3:
-                            switch (b2)
+                            switch (pin)
                             {
                                 case 10:
                                     SetInp(num2, INPB & 8);
@@ -445,7 +445,7 @@ internal partial class Module1
                             }
                             break;
                         case 4:
-                            switch (b2)
+                            switch (pin)
                             {
                                 case 2:
                                     SetInp(num2, INPA & 0x1000);
@@ -489,7 +489,7 @@ internal partial class Module1
                             }
                             break;
                         case 5:
-                            switch (b2)
+                            switch (pin)
                             {
                                 case 2:
                                     SetInp(num2, INPC & 0x8000);
@@ -547,21 +547,21 @@ internal partial class Module1
             {
                 if (*(byte*)((int)Engine + 164592 + num3 * 16) != 0)
                 {
-                    sbyte b3 = *(sbyte*)((int)Engine + 164594 + num3 * 16);
-                    if (b3 == 0)
+                    sbyte port = *(sbyte*)((int)Engine + 164594 + num3 * 16);
+                    if (port == 0)
                     {
                         continue;
                     }
-                    sbyte b4 = *(sbyte*)((int)Engine + 164593 + num3 * 16);
+                    sbyte pin = *(sbyte*)((int)Engine + 164593 + num3 * 16);
                     // Pins 34 and up are skipped; only port 4 has cases above 15, up to 33.
-                    if (b4 >= 34 || b4 <= 0)
+                    if (pin >= 34 || pin <= 0)
                     {
                         continue;
                     }
-                    switch (b3)
+                    switch (port)
                     {
                         case 1:
-                            switch (b4)
+                            switch (pin)
                             {
                                 case 10:
                                     SetInp(num3, INPD & 0x10);
@@ -581,7 +581,7 @@ internal partial class Module1
                             }
                             break;
                         case 2:
-                            switch (b4)
+                            switch (pin)
                             {
                                 case 2:
                                     SetInp(num3, INPD & 0x1000);
@@ -625,7 +625,7 @@ internal partial class Module1
                             }
                             break;
                         case 3:
-                            switch (b4)
+                            switch (pin)
                             {
                                 case 2:
                                     SetInp(num3, INPD & 0x2000);
@@ -669,7 +669,7 @@ internal partial class Module1
                             }
                             break;
                         case 4:
-                            switch (b4)
+                            switch (pin)
                             {
                                 case 5:
                                     SetInp(num3, INPC & 0x2000);
@@ -957,39 +957,39 @@ internal partial class Module1
         }
     }
     /// <summary>
-    /// Passes the message to SetString with its length in bytes, counted up to the terminating zero. A
-    /// null message gives length 0, and so does a message whose first byte is zero, because the
-    /// scan loop is skipped. Example: for the bytes "ABC\0", ptr2 stops on the zero and the length
-    /// is 3.
+    /// Passes the message to SetString with its length in bytes, counted up to the terminating
+    /// zero. A null message gives length 0, and so does a message whose first byte is zero,
+    /// because the scan loop is skipped. Example: for the bytes "ABC\0", end stops on the zero
+    /// and the length is 3.
     /// </summary>
     internal static unsafe void SetMachError(sbyte* msg)
     {
-        void* ptr = (void*)((int)MainPlanner + 1161996);
+        void* errorText = (void*)((int)MainPlanner + 1161996);
         // This is a fixed offset from MainPlanner, so it is null only when MainPlanner itself sits
         // at minus that offset. In practice the guard only protects against that case.
-        if (ptr != null)
+        if (errorText != null)
         {
-            int num;
+            int length;
             if (msg == null)
             {
-                num = 0;
+                length = 0;
             }
             else
             {
-                sbyte* ptr2 = msg;
+                sbyte* end = msg;
                 // Checking the first byte before the do-while keeps the loop from stepping past
                 // the terminator of an empty string.
                 if (*msg != 0)
                 {
                     do
                     {
-                        ptr2++;
+                        end++;
                     }
-                    while (*ptr2 != 0);
+                    while (*end != 0);
                 }
-                num = (int)(ptr2 - msg);
+                length = (int)(end - msg);
             }
-            SetString((ATL.CStringT*)ptr, msg, num);
+            SetString((ATL.CStringT*)errorText, msg, length);
         }
     }
     /// <summary>
@@ -1026,37 +1026,37 @@ internal partial class Module1
                 ParamLoad = true;
                 *(sbyte*)((int)Engine + 166367) = 1;
 
-                double num8;
+                double stepRate;
                 switch (MaxStepRate)
                 {
                     case 0:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                     case 1:
                         {
-                            num8 = 50000;
+                            stepRate = 50000;
                             break;
                         }
                     case 2:
                         {
-                            num8 = 25000;
+                            stepRate = 25000;
                             break;
                         }
                     default:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                 }
-                *(double*)((int)MainPlanner + 2384280) = num8;
-                *(double*)((int)MainPlanner + 2384288) = num8;
-                *(double*)((int)MainPlanner + 2384296) = num8;
-                *(double*)((int)MainPlanner + 2384304) = num8;
-                *(double*)((int)MainPlanner + 2384312) = num8;
-                *(double*)((int)MainPlanner + 2384320) = num8;
-                *(double*)((int)MainPlanner + 2384328) = num8;
+                *(double*)((int)MainPlanner + 2384280) = stepRate;
+                *(double*)((int)MainPlanner + 2384288) = stepRate;
+                *(double*)((int)MainPlanner + 2384296) = stepRate;
+                *(double*)((int)MainPlanner + 2384304) = stepRate;
+                *(double*)((int)MainPlanner + 2384312) = stepRate;
+                *(double*)((int)MainPlanner + 2384320) = stepRate;
+                *(double*)((int)MainPlanner + 2384328) = stepRate;
             }
             xyzDemoDialog.textBox1.Focus();
         }
@@ -1072,11 +1072,11 @@ internal partial class Module1
         }
         unsafe
         {
-            UC300StepperIO uC300stepperio = MG.UC300stepperio;
-            if (uC300stepperio.Visible)
+            UC300StepperIO stepper = MG.UC300stepperio;
+            if (stepper.Visible)
             {
                 MessageBox.Show("Software must be restarted\nand motors retuned!", "UC300 CNC motion controller", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                MaxStepRate = uC300stepperio.comboBox1.SelectedIndex;
+                MaxStepRate = stepper.comboBox1.SelectedIndex;
                 if (MaxStepRate > 2)
                 {
                     MaxStepRate = 2;
@@ -1088,39 +1088,39 @@ internal partial class Module1
                 ParamLoad = true;
                 *(sbyte*)((int)Engine + 166367) = 1;
 
-                double num8;
+                double stepRate;
                 switch (MaxStepRate)
                 {
                     case 0:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                     case 1:
                         {
-                            num8 = 50000;
+                            stepRate = 50000;
                             break;
                         }
                     case 2:
                         {
-                            num8 = 25000;
+                            stepRate = 25000;
                             break;
                         }
                     default:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                 }
-                *(double*)((int)MainPlanner + 2384280) = num8;
-                *(double*)((int)MainPlanner + 2384288) = num8;
-                *(double*)((int)MainPlanner + 2384296) = num8;
-                *(double*)((int)MainPlanner + 2384304) = num8;
-                *(double*)((int)MainPlanner + 2384312) = num8;
-                *(double*)((int)MainPlanner + 2384320) = num8;
-                *(double*)((int)MainPlanner + 2384328) = num8;
+                *(double*)((int)MainPlanner + 2384280) = stepRate;
+                *(double*)((int)MainPlanner + 2384288) = stepRate;
+                *(double*)((int)MainPlanner + 2384296) = stepRate;
+                *(double*)((int)MainPlanner + 2384304) = stepRate;
+                *(double*)((int)MainPlanner + 2384312) = stepRate;
+                *(double*)((int)MainPlanner + 2384320) = stepRate;
+                *(double*)((int)MainPlanner + 2384328) = stepRate;
             }
-            uC300stepperio.textBox1.Focus();
+            stepper.textBox1.Focus();
         }
     }
     /// <summary>
@@ -1134,11 +1134,11 @@ internal partial class Module1
         }
         unsafe
         {
-            UC3005LPT uC3005lpt = MG.UC3005lpt;
-            if (uC3005lpt.Visible)
+            UC3005LPT lpt = MG.UC3005lpt;
+            if (lpt.Visible)
             {
                 MessageBox.Show("Software must be restarted\nand motors retuned!", "UC300 CNC motion controller", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                MaxStepRate = uC3005lpt.comboBox1.SelectedIndex;
+                MaxStepRate = lpt.comboBox1.SelectedIndex;
                 if (MaxStepRate > 2)
                 {
                     MaxStepRate = 2;
@@ -1150,39 +1150,39 @@ internal partial class Module1
                 ParamLoad = true;
                 *(sbyte*)((int)Engine + 166367) = 1;
 
-                double num8;
+                double stepRate;
                 switch (MaxStepRate)
                 {
                     case 0:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                     case 1:
                         {
-                            num8 = 50000;
+                            stepRate = 50000;
                             break;
                         }
                     case 2:
                         {
-                            num8 = 25000;
+                            stepRate = 25000;
                             break;
                         }
                     default:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                 }
-                *(double*)((int)MainPlanner + 2384280) = num8;
-                *(double*)((int)MainPlanner + 2384288) = num8;
-                *(double*)((int)MainPlanner + 2384296) = num8;
-                *(double*)((int)MainPlanner + 2384304) = num8;
-                *(double*)((int)MainPlanner + 2384312) = num8;
-                *(double*)((int)MainPlanner + 2384320) = num8;
-                *(double*)((int)MainPlanner + 2384328) = num8;
+                *(double*)((int)MainPlanner + 2384280) = stepRate;
+                *(double*)((int)MainPlanner + 2384288) = stepRate;
+                *(double*)((int)MainPlanner + 2384296) = stepRate;
+                *(double*)((int)MainPlanner + 2384304) = stepRate;
+                *(double*)((int)MainPlanner + 2384312) = stepRate;
+                *(double*)((int)MainPlanner + 2384320) = stepRate;
+                *(double*)((int)MainPlanner + 2384328) = stepRate;
             }
-            uC3005lpt.textBox1.Focus();
+            lpt.textBox1.Focus();
         }
     }
     /// <summary>
@@ -1196,11 +1196,11 @@ internal partial class Module1
         }
         unsafe
         {
-            MK44 mK = MG.MK44A;
-            if (mK.Visible)
+            MK44 mk44 = MG.MK44A;
+            if (mk44.Visible)
             {
                 MessageBox.Show("Software must be restarted\nand motors retuned!", "UC300 CNC motion controller", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                MaxStepRate = mK.comboBox1.SelectedIndex;
+                MaxStepRate = mk44.comboBox1.SelectedIndex;
                 if (MaxStepRate > 2)
                 {
                     MaxStepRate = 2;
@@ -1212,39 +1212,39 @@ internal partial class Module1
                 ParamLoad = true;
                 *(sbyte*)((int)Engine + 166367) = 1;
 
-                double num8;
+                double stepRate;
                 switch (MaxStepRate)
                 {
                     case 0:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                     case 1:
                         {
-                            num8 = 50000;
+                            stepRate = 50000;
                             break;
                         }
                     case 2:
                         {
-                            num8 = 25000;
+                            stepRate = 25000;
                             break;
                         }
                     default:
                         {
-                            num8 = 100000;
+                            stepRate = 100000;
                             break;
                         }
                 }
-                *(double*)((int)MainPlanner + 2384280) = num8;
-                *(double*)((int)MainPlanner + 2384288) = num8;
-                *(double*)((int)MainPlanner + 2384296) = num8;
-                *(double*)((int)MainPlanner + 2384304) = num8;
-                *(double*)((int)MainPlanner + 2384312) = num8;
-                *(double*)((int)MainPlanner + 2384320) = num8;
-                *(double*)((int)MainPlanner + 2384328) = num8;
+                *(double*)((int)MainPlanner + 2384280) = stepRate;
+                *(double*)((int)MainPlanner + 2384288) = stepRate;
+                *(double*)((int)MainPlanner + 2384296) = stepRate;
+                *(double*)((int)MainPlanner + 2384304) = stepRate;
+                *(double*)((int)MainPlanner + 2384312) = stepRate;
+                *(double*)((int)MainPlanner + 2384320) = stepRate;
+                *(double*)((int)MainPlanner + 2384328) = stepRate;
             }
-            mK.textBox1.Focus();
+            mk44.textBox1.Focus();
         }
     }
     /// <summary>
@@ -1374,56 +1374,56 @@ internal partial class Module1
             case 1:
                 if (MG.UC3005lpt != null)
                 {
-                    UC3005LPT uC3005lpt = MG.UC3005lpt;
+                    UC3005LPT lpt = MG.UC3005lpt;
                     if (Sorsz == 0)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox2.Text, "^[0-9]*$") && uC3005lpt.textBox2.Text != "" && int.TryParse(uC3005lpt.textBox2.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(lpt.textBox2.Text, "^[0-9]*$") && lpt.textBox2.Text != "" && int.TryParse(lpt.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC3005lpt.textBox2.BackColor = SystemColors.Window;
-                            UserDROAnIn1 = int.Parse(uC3005lpt.textBox2.Text);
+                            lpt.textBox2.BackColor = SystemColors.Window;
+                            UserDROAnIn1 = int.Parse(lpt.textBox2.Text);
                         }
                         else
                         {
-                            uC3005lpt.textBox2.BackColor = Color.Red;
+                            lpt.textBox2.BackColor = Color.Red;
                             UserDROAnIn1 = 0;
                         }
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox3.Text, "^[0-9]*$") && uC3005lpt.textBox3.Text != "" && int.TryParse(uC3005lpt.textBox3.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(lpt.textBox3.Text, "^[0-9]*$") && lpt.textBox3.Text != "" && int.TryParse(lpt.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC3005lpt.textBox3.BackColor = SystemColors.Window;
-                            UserDROAnIn2 = int.Parse(uC3005lpt.textBox3.Text);
+                            lpt.textBox3.BackColor = SystemColors.Window;
+                            UserDROAnIn2 = int.Parse(lpt.textBox3.Text);
                         }
                         else
                         {
-                            uC3005lpt.textBox3.BackColor = Color.Red;
+                            lpt.textBox3.BackColor = Color.Red;
                             UserDROAnIn2 = 0;
                         }
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox4.Text, "^[0-9]*$") && uC3005lpt.textBox4.Text != "" && int.TryParse(uC3005lpt.textBox4.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(lpt.textBox4.Text, "^[0-9]*$") && lpt.textBox4.Text != "" && int.TryParse(lpt.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC3005lpt.textBox4.BackColor = SystemColors.Window;
-                            UserDROAnOut1 = int.Parse(uC3005lpt.textBox4.Text);
+                            lpt.textBox4.BackColor = SystemColors.Window;
+                            UserDROAnOut1 = int.Parse(lpt.textBox4.Text);
                         }
                         else
                         {
-                            uC3005lpt.textBox4.BackColor = Color.Red;
+                            lpt.textBox4.BackColor = Color.Red;
                             UserDROAnOut1 = 0;
                         }
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(uC3005lpt.textBox5.Text, "^[0-9]*$") && uC3005lpt.textBox5.Text != "" && int.TryParse(uC3005lpt.textBox5.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(lpt.textBox5.Text, "^[0-9]*$") && lpt.textBox5.Text != "" && int.TryParse(lpt.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC3005lpt.textBox5.BackColor = SystemColors.Window;
-                            UserDROAnOut2 = int.Parse(uC3005lpt.textBox5.Text);
+                            lpt.textBox5.BackColor = SystemColors.Window;
+                            UserDROAnOut2 = int.Parse(lpt.textBox5.Text);
                         }
                         else
                         {
-                            uC3005lpt.textBox5.BackColor = Color.Red;
+                            lpt.textBox5.BackColor = Color.Red;
                             UserDROAnOut2 = 0;
                         }
                     }
@@ -1432,56 +1432,56 @@ internal partial class Module1
             case 2:
                 if (MG.UC300stepperio != null)
                 {
-                    UC300StepperIO uC300stepperio = MG.UC300stepperio;
+                    UC300StepperIO stepper = MG.UC300stepperio;
                     if (Sorsz == 0)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox2.Text, "^[0-9]*$") && uC300stepperio.textBox2.Text != "" && int.TryParse(uC300stepperio.textBox2.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(stepper.textBox2.Text, "^[0-9]*$") && stepper.textBox2.Text != "" && int.TryParse(stepper.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC300stepperio.textBox2.BackColor = SystemColors.Window;
-                            UserDROAnIn1 = int.Parse(uC300stepperio.textBox2.Text);
+                            stepper.textBox2.BackColor = SystemColors.Window;
+                            UserDROAnIn1 = int.Parse(stepper.textBox2.Text);
                         }
                         else
                         {
-                            uC300stepperio.textBox2.BackColor = Color.Red;
+                            stepper.textBox2.BackColor = Color.Red;
                             UserDROAnIn1 = 0;
                         }
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox3.Text, "^[0-9]*$") && uC300stepperio.textBox3.Text != "" && int.TryParse(uC300stepperio.textBox3.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(stepper.textBox3.Text, "^[0-9]*$") && stepper.textBox3.Text != "" && int.TryParse(stepper.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC300stepperio.textBox3.BackColor = SystemColors.Window;
-                            UserDROAnIn2 = int.Parse(uC300stepperio.textBox3.Text);
+                            stepper.textBox3.BackColor = SystemColors.Window;
+                            UserDROAnIn2 = int.Parse(stepper.textBox3.Text);
                         }
                         else
                         {
-                            uC300stepperio.textBox3.BackColor = Color.Red;
+                            stepper.textBox3.BackColor = Color.Red;
                             UserDROAnIn2 = 0;
                         }
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox4.Text, "^[0-9]*$") && uC300stepperio.textBox4.Text != "" && int.TryParse(uC300stepperio.textBox4.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(stepper.textBox4.Text, "^[0-9]*$") && stepper.textBox4.Text != "" && int.TryParse(stepper.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC300stepperio.textBox4.BackColor = SystemColors.Window;
-                            UserDROAnOut1 = int.Parse(uC300stepperio.textBox4.Text);
+                            stepper.textBox4.BackColor = SystemColors.Window;
+                            UserDROAnOut1 = int.Parse(stepper.textBox4.Text);
                         }
                         else
                         {
-                            uC300stepperio.textBox4.BackColor = Color.Red;
+                            stepper.textBox4.BackColor = Color.Red;
                             UserDROAnOut1 = 0;
                         }
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(uC300stepperio.textBox5.Text, "^[0-9]*$") && uC300stepperio.textBox5.Text != "" && int.TryParse(uC300stepperio.textBox5.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(stepper.textBox5.Text, "^[0-9]*$") && stepper.textBox5.Text != "" && int.TryParse(stepper.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
-                            uC300stepperio.textBox5.BackColor = SystemColors.Window;
-                            UserDROAnOut2 = int.Parse(uC300stepperio.textBox5.Text);
+                            stepper.textBox5.BackColor = SystemColors.Window;
+                            UserDROAnOut2 = int.Parse(stepper.textBox5.Text);
                         }
                         else
                         {
-                            uC300stepperio.textBox5.BackColor = Color.Red;
+                            stepper.textBox5.BackColor = Color.Red;
                             UserDROAnOut2 = 0;
                         }
                     }
@@ -1490,56 +1490,56 @@ internal partial class Module1
             case 3:
                 if (MG.MK44A != null)
                 {
-                    MK44 mK = MG.MK44A;
+                    MK44 mk44 = MG.MK44A;
                     if (Sorsz == 0)
                     {
-                        if (Regex.IsMatch(mK.textBox2.Text, "^[0-9]*$") && mK.textBox2.Text != "" && int.TryParse(mK.textBox2.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(mk44.textBox2.Text, "^[0-9]*$") && mk44.textBox2.Text != "" && int.TryParse(mk44.textBox2.Text, out int value) && value > 999 && value < 2256)
                         {
-                            mK.textBox2.BackColor = SystemColors.Window;
-                            UserDROAnIn1 = int.Parse(mK.textBox2.Text);
+                            mk44.textBox2.BackColor = SystemColors.Window;
+                            UserDROAnIn1 = int.Parse(mk44.textBox2.Text);
                         }
                         else
                         {
-                            mK.textBox2.BackColor = Color.Red;
+                            mk44.textBox2.BackColor = Color.Red;
                             UserDROAnIn1 = 0;
                         }
                     }
                     if (Sorsz == 1)
                     {
-                        if (Regex.IsMatch(mK.textBox3.Text, "^[0-9]*$") && mK.textBox3.Text != "" && int.TryParse(mK.textBox3.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(mk44.textBox3.Text, "^[0-9]*$") && mk44.textBox3.Text != "" && int.TryParse(mk44.textBox3.Text, out int value) && value > 999 && value < 2256)
                         {
-                            mK.textBox3.BackColor = SystemColors.Window;
-                            UserDROAnIn2 = int.Parse(mK.textBox3.Text);
+                            mk44.textBox3.BackColor = SystemColors.Window;
+                            UserDROAnIn2 = int.Parse(mk44.textBox3.Text);
                         }
                         else
                         {
-                            mK.textBox3.BackColor = Color.Red;
+                            mk44.textBox3.BackColor = Color.Red;
                             UserDROAnIn2 = 0;
                         }
                     }
                     if (Sorsz == 4)
                     {
-                        if (Regex.IsMatch(mK.textBox4.Text, "^[0-9]*$") && mK.textBox4.Text != "" && int.TryParse(mK.textBox4.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(mk44.textBox4.Text, "^[0-9]*$") && mk44.textBox4.Text != "" && int.TryParse(mk44.textBox4.Text, out int value) && value > 999 && value < 2256)
                         {
-                            mK.textBox4.BackColor = SystemColors.Window;
-                            UserDROAnOut1 = int.Parse(mK.textBox4.Text);
+                            mk44.textBox4.BackColor = SystemColors.Window;
+                            UserDROAnOut1 = int.Parse(mk44.textBox4.Text);
                         }
                         else
                         {
-                            mK.textBox4.BackColor = Color.Red;
+                            mk44.textBox4.BackColor = Color.Red;
                             UserDROAnOut1 = 0;
                         }
                     }
                     if (Sorsz == 5)
                     {
-                        if (Regex.IsMatch(mK.textBox5.Text, "^[0-9]*$") && mK.textBox5.Text != "" && int.TryParse(mK.textBox5.Text, out int value) && value > 999 && value < 2256)
+                        if (Regex.IsMatch(mk44.textBox5.Text, "^[0-9]*$") && mk44.textBox5.Text != "" && int.TryParse(mk44.textBox5.Text, out int value) && value > 999 && value < 2256)
                         {
-                            mK.textBox5.BackColor = SystemColors.Window;
-                            UserDROAnOut2 = int.Parse(mK.textBox5.Text);
+                            mk44.textBox5.BackColor = SystemColors.Window;
+                            UserDROAnOut2 = int.Parse(mk44.textBox5.Text);
                         }
                         else
                         {
-                            mK.textBox5.BackColor = Color.Red;
+                            mk44.textBox5.BackColor = Color.Red;
                             UserDROAnOut2 = 0;
                         }
                     }
@@ -1561,13 +1561,13 @@ internal partial class Module1
         unsafe
         {
             XYZDemoDialog xyzDemoDialog = MG.xyzDemoDialog;
-            int num = 0;
+            int prescaler = 0;
             if (Regex.IsMatch(xyzDemoDialog.textBox1.Text, "^[0-9]*$"))
             {
                 if (xyzDemoDialog.textBox1.Text != "")
                 {
-                    int.TryParse(xyzDemoDialog.textBox1.Text, out num);
-                    if (num < 1 || num > 999)
+                    int.TryParse(xyzDemoDialog.textBox1.Text, out prescaler);
+                    if (prescaler < 1 || prescaler > 999)
                     {
                         IndexPrescale = 1;
                         // Setting Text can raise the box's change event again. The replacement "1"
@@ -1576,7 +1576,7 @@ internal partial class Module1
                     }
                     else
                     {
-                        IndexPrescale = num;
+                        IndexPrescale = prescaler;
                     }
                 }
                 else
@@ -1604,34 +1604,34 @@ internal partial class Module1
         }
         unsafe
         {
-            UC3005LPT uC3005lpt = MG.UC3005lpt;
-            int num = 0;
-            if (Regex.IsMatch(uC3005lpt.textBox1.Text, "^[0-9]*$"))
+            UC3005LPT lpt = MG.UC3005lpt;
+            int prescaler = 0;
+            if (Regex.IsMatch(lpt.textBox1.Text, "^[0-9]*$"))
             {
-                if (uC3005lpt.textBox1.Text != "")
+                if (lpt.textBox1.Text != "")
                 {
-                    int.TryParse(uC3005lpt.textBox1.Text, out num);
-                    if (num < 1 || num > 999)
+                    int.TryParse(lpt.textBox1.Text, out prescaler);
+                    if (prescaler < 1 || prescaler > 999)
                     {
                         IndexPrescale = 1;
-                        uC3005lpt.textBox1.Text = "1";
+                        lpt.textBox1.Text = "1";
                     }
                     else
                     {
-                        IndexPrescale = num;
+                        IndexPrescale = prescaler;
                     }
                 }
                 else
                 {
                     MessageBox.Show("Invalid Index Prescaler number!", "UC300 CNC motion controller", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    uC3005lpt.textBox1.Text = "1";
+                    lpt.textBox1.Text = "1";
                     IndexPrescale = 1;
                 }
             }
             else
             {
                 IndexPrescale = 1;
-                uC3005lpt.textBox1.Text = "1";
+                lpt.textBox1.Text = "1";
             }
         }
     }
@@ -1646,34 +1646,34 @@ internal partial class Module1
         }
         unsafe
         {
-            UC300StepperIO uC300stepperio = MG.UC300stepperio;
-            int num = 0;
-            if (Regex.IsMatch(uC300stepperio.textBox1.Text, "^[0-9]*$"))
+            UC300StepperIO stepper = MG.UC300stepperio;
+            int prescaler = 0;
+            if (Regex.IsMatch(stepper.textBox1.Text, "^[0-9]*$"))
             {
-                if (uC300stepperio.textBox1.Text != "")
+                if (stepper.textBox1.Text != "")
                 {
-                    int.TryParse(uC300stepperio.textBox1.Text, out num);
-                    if (num < 1 || num > 999)
+                    int.TryParse(stepper.textBox1.Text, out prescaler);
+                    if (prescaler < 1 || prescaler > 999)
                     {
                         IndexPrescale = 1;
-                        uC300stepperio.textBox1.Text = "1";
+                        stepper.textBox1.Text = "1";
                     }
                     else
                     {
-                        IndexPrescale = num;
+                        IndexPrescale = prescaler;
                     }
                 }
                 else
                 {
                     MessageBox.Show("Invalid Index Prescaler number!", "UC300 CNC motion controller", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    uC300stepperio.textBox1.Text = "1";
+                    stepper.textBox1.Text = "1";
                     IndexPrescale = 1;
                 }
             }
             else
             {
                 IndexPrescale = 1;
-                uC300stepperio.textBox1.Text = "1";
+                stepper.textBox1.Text = "1";
             }
         }
     }
@@ -1688,34 +1688,34 @@ internal partial class Module1
         }
         unsafe
         {
-            MK44 mK = MG.MK44A;
-            int num = 0;
-            if (Regex.IsMatch(mK.textBox1.Text, "^[0-9]*$"))
+            MK44 mk44 = MG.MK44A;
+            int prescaler = 0;
+            if (Regex.IsMatch(mk44.textBox1.Text, "^[0-9]*$"))
             {
-                if (mK.textBox1.Text != "")
+                if (mk44.textBox1.Text != "")
                 {
-                    int.TryParse(mK.textBox1.Text, out num);
-                    if (num < 1 || num > 999)
+                    int.TryParse(mk44.textBox1.Text, out prescaler);
+                    if (prescaler < 1 || prescaler > 999)
                     {
                         IndexPrescale = 1;
-                        mK.textBox1.Text = "1";
+                        mk44.textBox1.Text = "1";
                     }
                     else
                     {
-                        IndexPrescale = num;
+                        IndexPrescale = prescaler;
                     }
                 }
                 else
                 {
                     MessageBox.Show("Invalid Index Prescaler number!", "UC300 CNC motion controller", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    mK.textBox1.Text = "1";
+                    mk44.textBox1.Text = "1";
                     IndexPrescale = 1;
                 }
             }
             else
             {
                 IndexPrescale = 1;
-                mK.textBox1.Text = "1";
+                mk44.textBox1.Text = "1";
             }
         }
     }
@@ -2057,8 +2057,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe bool LPTPinCheck(int Sign)
     {
-        sbyte b = *(sbyte*)((int)Engine + 164594 + Sign * 16);
-        switch (b)
+        sbyte port = *(sbyte*)((int)Engine + 164594 + Sign * 16);
+        switch (port)
         {
             case 1:
             case 4:
