@@ -301,68 +301,32 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsSafeToInitialize()
 	{
-		int dllMainSet;
 		// uint.MaxValue marks a reason that was never set. If the dllmain reason is unset,
 		// initialization is allowed.
 		if (__native_dllmain_reason == uint.MaxValue)
 		{
-			dllMainSet = 0;
+			return true;
 		}
-		else
-		{
-			dllMainSet = 1;
-		}
-		if ((byte)dllMainSet == 0)
+		if (__native_vcclrit_reason != uint.MaxValue)
 		{
 			return true;
 		}
-		int vcclritSet;
-		if (__native_vcclrit_reason == uint.MaxValue)
-		{
-			vcclritSet = 0;
-		}
-		else
-		{
-			vcclritSet = 1;
-		}
-		if ((byte)vcclritSet != 0)
-		{
-			return true;
-		}
-		int result;
 		// With both reasons set, initialization is refused during attach (1) and detach (0).
-		if ((byte)((__native_dllmain_reason == 1u) ? 1 : 0) == 0 && (byte)((__native_dllmain_reason == 0u) ? 1 : 0) == 0)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return __native_dllmain_reason != 1u && __native_dllmain_reason != 0u;
 	}
 
 	internal unsafe static int DefaultDomainCallback(void* cookie)
 	{
-		GC.KeepAlive(2147483647);
+		GC.KeepAlive(int.MaxValue);
 		return 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsManagedInitialization()
 	{
-		int result;
 		// Managed initialization is needed when the module is not yet marked initialized in either
 		// mode. In the second mode, native startup must also still be uninitialized.
-		if ((IsDefaultDomain() && !defaultDomainInitialized) || (IsOtherDomain() && !otherDomainInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return (IsDefaultDomain() && !defaultDomainInitialized) || (IsOtherDomain() && !otherDomainInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	internal static void ResetUnloadHandlerRegistered()
@@ -580,16 +544,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		int result;
-		if (GetLockObject() == null)
-		{
-			result = 0;
-		}
-		else
-		{
-			result = 1;
-		}
-		return (byte)result != 0;
+		return GetLockObject() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -658,9 +613,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool expected = true;
 		int result = 0;
-		if (InitializeLock() == expected)
+		if (InitializeLock())
 		{
 			// 128 bytes hold 32 four-byte exit-function pointers. This matches the size of 32 set
 			// just after and assumes 32-bit pointers.
@@ -679,8 +633,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool expected = true;
-		if (InitializeLock() == expected)
+		if (InitializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer((void*)intPtr);
@@ -1028,17 +981,17 @@ internal partial class Module1
 		int xOffset = *(int*)((int)Engine + 163920);
 		// The offset is divided by the planner's per-axis scale. For example, 2000 with a scale of
 		// 400 gives 5.0. A scale of 0 would produce infinity.
-		Xoffd = 1.0 / *(double*)((int)MainPlanner + 586904) * (double)xOffset;
+		Xoffd = 1.0 / *(double*)((int)MainPlanner + 586904) * xOffset;
 		int yOffset = *(int*)((int)Engine + 164016);
-		Yoffd = 1.0 / *(double*)((int)MainPlanner + 586912) * (double)yOffset;
+		Yoffd = 1.0 / *(double*)((int)MainPlanner + 586912) * yOffset;
 		int zOffset = *(int*)((int)Engine + 164112);
-		Zoffd = 1.0 / *(double*)((int)MainPlanner + 586920) * (double)zOffset;
+		Zoffd = 1.0 / *(double*)((int)MainPlanner + 586920) * zOffset;
 		int aOffset = *(int*)((int)Engine + 164208);
-		Aoffd = 1.0 / *(double*)((int)MainPlanner + 586928) * (double)aOffset;
+		Aoffd = 1.0 / *(double*)((int)MainPlanner + 586928) * aOffset;
 		int bOffset = *(int*)((int)Engine + 164304);
-		Boffd = 1.0 / *(double*)((int)MainPlanner + 586936) * (double)bOffset;
+		Boffd = 1.0 / *(double*)((int)MainPlanner + 586936) * bOffset;
 		int cOffset = *(int*)((int)Engine + 164400);
-		Coffd = 1.0 / *(double*)((int)MainPlanner + 586944) * (double)cOffset;
+		Coffd = 1.0 / *(double*)((int)MainPlanner + 586944) * cOffset;
 		Xp16 = xOffset;
 		Yp16 = yOffset;
 		Zp16 = zOffset;
@@ -1687,7 +1640,7 @@ internal partial class Module1
 	{
 		// The packet key is bytes 4 and 5 read big-endian. For example, 0x01 0x2C gives 300. The
 		// same value seeds CodeKey, so a packet can be decoded without knowing any earlier packet.
-		PacketID = (ushort)((uint)(ushort)(ETHData[4] << 8) + (uint)ETHData[5]);
+		PacketID = (ushort)((ETHData[4] << 8) + ETHData[5]);
 		CodeKey = PacketID + 538181632u;
 		// Two keystream values are thrown away before decoding. SetKey does the same, so both
 		// sides must keep this count in step.
@@ -1725,7 +1678,7 @@ internal partial class Module1
 		}
 		// The trailer holds the checksum big-endian in the last two bytes. A sum above 65535
 		// wraps, so only the low 16 bits are compared.
-		return sum == (ushort)((ushort)(ETHData[DLenght - 2] << 8) + ETHData[DLenght - 1]);
+		return sum == (ushort)((ETHData[DLenght - 2] << 8) + ETHData[DLenght - 1]);
 	}
 
 	/// <summary>
@@ -2558,7 +2511,7 @@ internal partial class Module1
 		// at 4095. For example, Hi=1 and Lo=0 gives 246, then 246/4085*4096 = 246.6, which
 		// truncates to 246. A raw value of 4095 gives 4085, which scales to 4096 and clamps to
 		// 4095.
-		double scaled = (double)result / 4085.0 * 4096.0;
+		double scaled = result / 4085.0 * 4096.0;
 		if (scaled > 4095.0)
 		{
 			scaled = 4095.0;
